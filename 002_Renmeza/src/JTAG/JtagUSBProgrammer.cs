@@ -316,7 +316,7 @@ namespace Renmeza.JTAG
 
 
                 //if requests is OK
-                if (Status == (byte)CmdDevStatusCodes.OK)
+                if (Status == (byte)CmdErrorReturn.NONE)
                 {
                     //Check request
                     if (GotRequest == CmdDevRequests.JTAG_REQ_ALGO)

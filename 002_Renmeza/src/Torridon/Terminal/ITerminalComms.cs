@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Renmeza.Torridon.CommonIONameSpace;
 
 namespace Renmeza.Torridon.Terminal
 {
@@ -24,6 +25,8 @@ namespace Renmeza.Torridon.Terminal
         protected bool mSupportsStream;
 
         public bool SupportsStream { get { return mSupportsStream; } }
+
+        public virtual CommonIOAbstract commonIO { get { return null; } }
 
         public abstract bool OpenPort();
 

@@ -1,0 +1,21 @@
+namespace Renmeza.Support.Progress
+{
+    /// <summary>
+    /// The updater's running progress (not in the first commit): workers add to it, and whoever
+    /// shows the progress reads Progress.
+    /// </summary>
+    public static class UpdaterProgress
+    {
+        private static readonly object mLock = new object();
+
+        public static double Progress { get; private set; }
+
+        public static void SlaveWorkerProgressIncrement(double Amount)
+        {
+            lock (mLock)
+            {
+                Progress += Amount;
+            }
+        }
+    }
+}
