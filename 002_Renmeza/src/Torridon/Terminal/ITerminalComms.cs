@@ -10,7 +10,10 @@ namespace Renmeza.Torridon.Terminal
     /// a command is one ASCII line ended by CR LF; the reply is zero or more CR LF lines followed by
     /// the prompt line ReplyEnd. A module reports a failed command with a first line starting
     /// "FAIL". A reply that is not complete within Timeout (ms) gives Success false and Error
-    /// "TIMEOUT"; a connection that is not open gives Error "NOT CONNECTED".
+    /// "TIMEOUT" (and the transport closes the connection); a connection that is not open gives
+    /// Error "NOT CONNECTED". Every failure adds its reason to GetLastError(); OpenPort never throws.
+    /// Raw TCP listens on TCPComms.DefaultPort, Telnet on 23; ReST (HTTP) carries one command per
+    /// request, in the form RestComms describes.
     /// An array controller routes a command ending in " &lt;port&gt;" to the module on that port and
     /// starts each reply line with "&lt;port&gt; "; a port with no module answers PortNotResponding.
     /// </summary>

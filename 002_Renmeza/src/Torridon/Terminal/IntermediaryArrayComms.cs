@@ -191,9 +191,8 @@ namespace Renmeza.Torridon.Terminal
 
                 if (TerminalResult.TerminalResponse != null && TerminalResult.TerminalResponse.Count > 0)
                 {
-                    // Whatever IsArrayControllerDisconnect returns for the first line, the result
-                    // is marked TIMEOUT and emptied when it returns false.
-                    if (!IsArrayControllerDisconnect(TerminalResult.TerminalResponse[0]))
+                    // A port with no module answering is reported as a TIMEOUT with no lines.
+                    if (IsArrayControllerDisconnect(TerminalResult.TerminalResponse[0]))
                     {
                         TerminalResult.Error = "TIMEOUT";
                         mLastErrors.Clear();
