@@ -5,15 +5,9 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using Renmeza.Controls.TreeGridView;
-using Renmeza.Torridon.Controls;
-using Renmeza.Torridon.Controls.Extensions;
-using Renmeza.Torridon.Controls.User;
-using Renmeza.Torridon.Helpers;
 using Renmeza.Torridon.LookAndFeel;
 using Renmeza.Torridon.StandardModules;
 using Renmeza.Torridon.Terminal;
-using Renmeza.Torridon.ModuleSelector.ChartHandler;
 using System.Threading;
 
 namespace TestMonkey {
