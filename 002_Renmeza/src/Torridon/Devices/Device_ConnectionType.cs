@@ -24,7 +24,19 @@ namespace Renmeza.Torridon.Devices
         Ethernet = 3,
 
         [Description("Array Controller")]
-        ArrayController = 4
+        ArrayController = 4,
+
+        [Description("Terminal over USB")]
+        Terminal_OverUsb = 5,
+
+        [Description("Terminal over Serial")]
+        Terminal_OverSerial = 6,
+
+        [Description("Terminal over Ethernet")]
+        Terminal_OverEthernet = 7,
+
+        [Description("Terminal over Array Controller")]
+        Terminal_OverArray = 8
 
     }
 

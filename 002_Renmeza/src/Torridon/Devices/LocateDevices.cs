@@ -372,6 +372,7 @@ namespace Renmeza.Torridon.Devices {
                     addressesToScan.Add(Address.Trim(), new IpAddressInfo());
                 }
                 StartEthernetScan(addressesToScan);
+                mCheckFoundDevicesTimer.Enabled = true;
                 // Captured inside the lock. mCurrentScanId is bumped by every scan request, so
                 // reading it after the lock could return another caller's ID.
                 result = mCurrentScanId;  //Capture the current Scan ID here in case it is incremented before we end the function
@@ -436,8 +437,8 @@ namespace Renmeza.Torridon.Devices {
                             // see the scan at once. The completion handler decrements it.
                             mArrayControllerScansInProgress++;
                         }
-                        subDeviceWorker.RunWorkerAsync(new object[]{ mCurrentScanId, ArrayController });
                         mScansProgress.TryAdd(mCurrentScanId, ScanStautus.Running);
+                        subDeviceWorker.RunWorkerAsync(new object[]{ mCurrentScanId, ArrayController });
                     } else {
                         mScansProgress.TryAdd(mCurrentScanId, ScanStautus.NotStarted);
                     }
@@ -808,10 +809,10 @@ namespace Renmeza.Torridon.Devices {
                 // ToArray takes a snapshot, because DeviceConnectionLost removes entries from
                 // AvailableConnectionTypes during the loop.
                 foreach (EnumeratedDeviceTarget.CommsType EthernetConnection in Disconnected.AvailableConnectionTypes.Keys.ToArray()) {
-                    if (EthernetConnection == EnumeratedDeviceTarget.CommsType.Tcp || EthernetConnection == EnumeratedDeviceTarget.CommsType.Rest || EthernetConnection == EnumeratedDeviceTarget.CommsType.Telnet) {
+                    if ((EthernetConnection == EnumeratedDeviceTarget.CommsType.Tcp || EthernetConnection == EnumeratedDeviceTarget.CommsType.Rest || EthernetConnection == EnumeratedDeviceTarget.CommsType.Telnet) && Disconnected.AvailableConnectionTypes.ContainsKey(EthernetConnection)) {
                         DeviceConnectionLost(Disconnected.AvailableConnectionTypes[EthernetConnection]);
                     }
-                }  //Dont need to break because of the connectionKeys.ToArray() - the exception mentioned in other DeviceConnectionsLost methods can't occur
+                }  //Keys that the first DeviceConnectionLost already removed (it rechecks every connection) are skipped
             }
         }
         /// <summary>
@@ -903,9 +904,9 @@ namespace Renmeza.Torridon.Devices {
 
             if (!mUsbScanner.IsBusy) { 
                 mUsbScanInProgress = true;
+                mScansProgress.TryAdd(mCurrentScanId, ScanStautus.Running);
                 mUsbScanner.RunWorkerAsync(mCurrentScanId);
                 mScanInProgress = true;
-                mScansProgress.TryAdd(mCurrentScanId, ScanStautus.Running);
             } else {
                 mScansProgress.TryAdd(mCurrentScanId, ScanStautus.NotStarted);
             }
@@ -926,9 +927,9 @@ namespace Renmeza.Torridon.Devices {
 
             if (!mSerialScanner.IsBusy) {
                 mSerialScanInProgress = true;
+                mScansProgress.TryAdd(mCurrentScanId, ScanStautus.Running);
                 mSerialScanner.RunWorkerAsync(mCurrentScanId);
                 mScanInProgress = true;
-                mScansProgress.TryAdd(mCurrentScanId, ScanStautus.Running);
             } else {
                 mScansProgress.TryAdd(mCurrentScanId, ScanStautus.NotStarted);
             }
@@ -951,9 +952,9 @@ namespace Renmeza.Torridon.Devices {
             if (!mEthernetScanner.IsBusy) {
                 object[] passedObjects = new object[]{ mCurrentScanId, AddressesToScan };
                 mEthernetScanInProgress = true;
+                mScansProgress.TryAdd(mCurrentScanId, ScanStautus.Running);
                 mEthernetScanner.RunWorkerAsync(passedObjects);
                 mScanInProgress = true;
-                mScansProgress.TryAdd(mCurrentScanId, ScanStautus.Running);
             } else {
                 mScansProgress.TryAdd(mCurrentScanId, ScanStautus.NotStarted);
             }
