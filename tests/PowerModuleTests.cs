@@ -40,6 +40,13 @@ namespace Tests
             Assert.Equal("OK", Module.Device.ExecuteTerminalCommand("OPTION " + Text).TerminalResponse[0]);
         }
 
+        public string Status()
+        {
+            string status = null;
+            Module.CheckRunInterruptStatus(ref status);
+            return status;
+        }
+
         public new void Dispose()
         {
             mLocator.Close();
@@ -92,6 +99,7 @@ namespace Tests
             CommandResponse response = mModule.SetOutputMode("3V3");
             Assert.Equal(CommandResponse_Status.ERROR, response.Status);
             Assert.Equal(98, response.ErrorCode);
+            Assert.Contains("FIX_CHANGE", mStandIn.Status());
             mModule.RefreshDetailedOutputMode();
             Assert.True(mModule.FixtureModeChangeFlag);
             Assert.Equal(OutputModeDetail.Fixture5V, mModule.DetailedOutputMode);
@@ -176,6 +184,149 @@ namespace Tests
             {
                 mModule.DemoMode = false;
             }
+        }
+
+        [Fact]
+        public void RecordingSamplesFollowTheOutputs()
+        {
+            string average;
+            float depth;
+            TorridonPowerModule.RecordedData data;
+            mModule.SetPortDcLevel("12v", 12000);
+            mModule.SetPortVoltageLimit("12v", 14400);
+            mModule.RunPowerUpEvent(true);
+            mModule.SetRecordAverageMode("1k");
+            mModule.SetRecordLimit(20);
+            mModule.SetRecordChannelEnableState("5v", TorridonPowerModule.RecordChannelType.CURRENT, false);
+            mModule.GetRecordAverageMode(out average);
+            mModule.GetRecordDepth(out depth);
+            Assert.StartsWith("1k ", average);
+            Assert.Equal(20, depth);
+
+            mModule.SetRecordState(true);
+            Assert.Contains("R_PART", mStandIn.Status());
+            Thread.Sleep(200);
+            mModule.SetPortDcLevel("12v", 9000);
+            for (int i = 0; i < 100 && !mStandIn.Status().Contains("R_FULL"); i++) { Thread.Sleep(100); }
+            mModule.GetRecordedData(out data);
+            mModule.SetRecordChannelEnableState("5v", TorridonPowerModule.RecordChannelType.CURRENT, true);
+            mModule.RunPowerUpEvent(false);
+
+            // 4 us doubled per averaging step; 16384 memory units * 20% / (2 + 4 + 2) units a sample.
+            Assert.Equal(4096, data.SamplePeriod);
+            Assert.Equal(new[] { "12v VOLTAGE", "12v CURRENT", "5v VOLTAGE" }, data.Channels);
+            Assert.Equal(409, data.Samples.Count);
+            Assert.Equal(new[] { 12000, 480, 5000 }, data.Samples.First());
+            Assert.Equal(new[] { 9000, 360, 5000 }, data.Samples.Last());
+        }
+
+        [Fact]
+        public void ExternalTriggerStartsAnArmedRecording()
+        {
+            mModule.SetRecordTriggerMode("EXTERNAL");
+            mModule.SetTriggerOffset(50);
+            mModule.SetRecordAverageMode("1k");
+            mModule.SetRecordLimit(20);
+            mModule.SetRecordState(true);
+            Assert.Contains("M_BUFF", mStandIn.Status());
+            string status = "";
+            for (int i = 0; i < 100 && !status.Contains("M_DONE"); i++) { Thread.Sleep(100); status = mStandIn.Status(); }
+            mStandIn.Option("TRIGGER");
+            status = mStandIn.Status();
+            mModule.SetRecordState(false);
+            mModule.SetRecordTriggerMode("MANUAL");
+            Assert.Contains("TRIGGERED", status);
+            Assert.Contains("M_TRIG", status);
+            Assert.Contains("R_PART", status);
+            Assert.Equal("R_FULL", mStandIn.Status());
+        }
+
+        [Fact]
+        public void ThresholdsRoundTripInTheirUnitsAndMinusOneDisables()
+        {
+            var cases = new[] {
+                Tuple.Create(TorridonPowerModule.ThresholdChannelType.CURRENT, 250, UnitValueMultiplier.MILLI, 250000L),
+                Tuple.Create(TorridonPowerModule.ThresholdChannelType.CURRENT, 4000, UnitValueMultiplier.BASE, 4000000000L),
+                Tuple.Create(TorridonPowerModule.ThresholdChannelType.POWER, 500, UnitValueMultiplier.MICRO, 500L),
+                Tuple.Create(TorridonPowerModule.ThresholdChannelType.POWER, -1, UnitValueMultiplier.BASE, -1L) };
+            foreach (var c in cases)
+            {
+                long value;
+                mModule.SetTriggerOutThreshold("12v", c.Item1, c.Item2, c.Item3);
+                mModule.GetTriggerOutThreshold("12v", c.Item1, out value);
+                Assert.Equal(c.Item4, value);
+            }
+        }
+
+        private void StorePattern(params int[] Points12v)
+        {
+            var port = mModule.Model_GetPort(0);
+            port.mPatternPoints.Clear();
+            for (int i = 0; i < Points12v.Length; i += 2)
+            {
+                port.mPatternPoints.Add(new PowerModulePort.PowerModulePatternPoint(Points12v[i], Points12v[i + 1]));
+            }
+            mModule.Model_GetPort(1).mPatternPoints.Clear();
+            mModule.Model_GetPort(1).mPatternPoints.Add(new PowerModulePort.PowerModulePatternPoint(0, 5000));
+            mModule.StorePatternPoints("12v");
+            mModule.StorePatternPoints("5v");
+        }
+
+        private bool PatternRunning()
+        {
+            bool running = false;
+            mModule.GetPatternRunState(ref running, true);
+            return running;
+        }
+
+        [Fact]
+        public void StoredPatternRunsAndChangesTheMeasuredOutput()
+        {
+            List<PowerModulePort.PowerModulePatternPoint> points;
+            var seen = new HashSet<int>();
+            int level, measured = 0;
+            StorePattern(0, 6000, 300, 9000, 600, 7000);
+            mModule.Model_GetPort(0).mPatternPoints.Clear();
+            mModule.SyncFromDevice();
+            mModule.GetPatternPoints("12v", out points, false);
+            Assert.Equal(new[] { 0, 300, 600 }, points.Select(p => p.Time));
+            Assert.False(mModule.ArePatternsEmpty());
+
+            mModule.SetPortVoltageLimit("12v", 14400);
+            mModule.RunPowerUpEvent(true);
+            mModule.RunPatternOnce();
+            for (int i = 0; i < 100 && PatternRunning(); i++)
+            {
+                mModule.GetPortVoltageMeasurement("12v", ref measured);
+                seen.Add(measured);
+                Thread.Sleep(20);
+            }
+            mModule.GetPortDcLevel("12v", out level, true);
+            mModule.RunPowerUpEvent(false);
+            Assert.Contains(9000, seen);
+            Assert.Contains("COMPLETE", mStandIn.Status());
+            Assert.Equal(7000, level);
+        }
+
+        [Fact]
+        public void CycleRunsUntilEndedWhileACountStops()
+        {
+            int repeats;
+            StorePattern(0, 6000, 100, 9000);
+            mModule.RunPatternCount(2);
+            Thread.Sleep(800);
+            Assert.False(PatternRunning());
+            mModule.RunPatternCycle();
+            Thread.Sleep(800);
+            Assert.True(PatternRunning());
+            mModule.EndPattern();
+            Thread.Sleep(300);
+            Assert.False(PatternRunning());
+
+            // The top of the repeat limits means cycle.
+            mModule.SetPatternRepeats(1000);
+            mModule.GetPatternRepeats(out repeats);
+            Assert.Equal(mModule.Model_GetPort(1).PatternRepeatLimits.GetClosestValue(int.MaxValue), repeats);
         }
     }
 }

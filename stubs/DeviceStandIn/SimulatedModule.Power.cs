@@ -1,7 +1,7 @@
 // Stand-in for the hardware module: the power-module command set of a simulated module, as
 // Renmeza.Torridon.StandardModules.TorridonPowerModule defines it (see its doc comment), for the
 // QTL2000-01 model (Torridon StandardModules/Models): output mode, power, levels and limits,
-// measurements and self test.
+// measurements and self test (recording, triggers and patterns: SimulatedModule.Recording.cs).
 // It keeps the settings it is sent; measurements follow the outputs it holds (voltage = level
 // when powered, clamped at the limit; current from a fixed load per port).
 // Stand-in options, sent as commands: OPTION FIXTURE 5V|3V3|NONE fits a fixture (which fixes the
@@ -9,6 +9,7 @@
 // a fault or clears them.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 
 namespace DeviceStandIn
@@ -18,6 +19,8 @@ namespace DeviceStandIn
         static readonly int[] LoadOhms = { 25, 20 };
         static readonly int[] Temperatures = { 35, 33 };
         const int UnitTemperature = 30;
+
+        readonly Stopwatch mClock = Stopwatch.StartNew();
 
         string mMode = "5V", mFixture = "NONE", mPowerTrigger = "MANUAL";
         bool mPowered, mFixChange;
@@ -55,7 +58,7 @@ namespace DeviceStandIn
             Add("CAPACITANCE?", a => Lines(OnOff(mCapacitance[Port(a[0])])));
             Set("CAPACITANCE", a => mCapacitance[Port(a[0])] = IsOn(a[1]));
             Add("MEASURE?", a => Enumerable.Range(0, 2).SelectMany(p => new[] {
-                PortName(p) + " VOLTAGE " + Measured(p), PortName(p) + " CURRENT " + Measured(p) / LoadOhms[p] }).ToList());
+                PortName(p) + " VOLTAGE " + Measured(p, Now), PortName(p) + " CURRENT " + Measured(p, Now) / LoadOhms[p] }).ToList());
             Add("TEMPERATURE?", a => Lines((a[0] == "Unit" ? UnitTemperature : Temperatures[Port(a[0])]).ToString()));
             Add("FAULT?", a => mFaults.Count > 0 ? mFaults.ToList() : Lines("OK"));
             Set("FAULT:RESET", a => mFaults.Clear());
@@ -70,6 +73,7 @@ namespace DeviceStandIn
                 mFixChange = true;
             });
             Set("OPTION FAULT", a => { if (a[0] == "NONE") mFaults.Clear(); else mFaults.Add(string.Join(" ", a)); });
+            AddRecordingAndPatternCommands();
         }
 
         /// <summary>
@@ -79,6 +83,7 @@ namespace DeviceStandIn
         {
             mCommands[Name] = args =>
             {
+                Advance(Now);
                 try
                 {
                     return Handler(args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
@@ -98,6 +103,8 @@ namespace DeviceStandIn
             Add(Name, a => { Handler(a); return Lines("OK"); });
         }
 
+        double Now { get { return mClock.Elapsed.TotalMilliseconds; } }
+
         string PortName(int Port) { return Port == 0 ? "12v" : mMode == "3V3" ? "3v3" : "5v"; }
 
         static int Port(string Name) { return Name == "12v" ? 0 : Name == "5v" || Name == "3v3" ? 1 : Fail(); }
@@ -112,9 +119,9 @@ namespace DeviceStandIn
             return Value == "ON";
         }
 
-        int Measured(int Port)
+        int Measured(int Port, double Time)
         {
-            return mPowered ? Math.Min(mLevel[Port], mLimit[Port]) : 0;
+            return mPowered ? Math.Min(Output(Port, Time), mLimit[Port]) : 0;
         }
     }
 }

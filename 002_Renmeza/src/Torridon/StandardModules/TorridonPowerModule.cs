@@ -25,12 +25,12 @@ namespace Renmeza.Torridon.StandardModules
     }
 
     /// <summary>
-    /// A power module: two output ports, measurements and self test, driven through the terminal
-    /// commands of its AttachedDevice.
+    /// A power module: two output ports, measurements, self test, recording, triggers and
+    /// patterns, driven through the terminal commands of its AttachedDevice.
     ///
     /// Power-module command set (one line per command; the device stand-in follows it).
     /// &lt;port&gt; is a port name ("12v", "5v" or "3v3"; port 1 takes either of its names). Levels
-    /// and limits are in mV, currents in mA, temperatures in degrees C.
+    /// and limits are in mV, currents in mA, temperatures in degrees C, thresholds in uA / uW.
     /// A query ends in '?' and answers one line with the value (those marked * answer several
     /// lines); a setting or action answers "OK". A failure answers "FAIL: &lt;code&gt; &lt;text&gt;":
     /// code 96 = power-up refused, the output is DISABLED (forced to 3V) until a mode is chosen;
@@ -48,6 +48,29 @@ namespace Renmeza.Torridon.StandardModules
     ///   TEMPERATURE? &lt;port&gt;|Unit
     ///   FAULT?  * | FAULT:RESET        fault lines, or "OK"
     ///   TEST?  *                       self-test failure lines, or "OK"
+    ///   AVERAGE? | AVERAGE &lt;n&gt;        samples averaged per recorded sample: 0 2 4 ... 512 1k 2k ... 32k;
+    ///                                  AVERAGE? answers "&lt;n&gt; SAMPLES"
+    ///   RECORD:TRIGGER? | RECORD:TRIGGER &lt;mode&gt;     (model RecordTriggerModes)
+    ///   RECORD:EDGE? | RECORD:EDGE &lt;type&gt;           (model RecordTriggerTypes)
+    ///   CHANNEL? &lt;port&gt; VOLTAGE|CURRENT | CHANNEL &lt;port&gt; VOLTAGE|CURRENT ON|OFF
+    ///   RECORD ON|OFF                  start (MANUAL) or arm (EXTERNAL) / stop recording
+    ///   DEPTH? | DEPTH &lt;percent&gt;      part of the memory a recording uses
+    ///   OFFSET? | OFFSET &lt;percent&gt;     part of a triggered recording taken before the trigger
+    ///   STATUS?                        run/interrupt tokens, space separated: TRIGGERED (trigger
+    ///                                  in seen), FIX_CHANGE (fixture changed the mode), COMPLETE (a
+    ///                                  pattern run ended), M_BUFF / M_DONE / M_TRIG (armed, filling
+    ///                                  or full pre-trigger buffer / triggered), R_PART / R_FULL
+    ///                                  (memory holds a recording being filled / a complete one);
+    ///                                  reading clears TRIGGERED, FIX_CHANGE and COMPLETE
+    ///   RECORD:DATA?  *                "PERIOD &lt;us&gt;", a line of channel names ("12v VOLTAGE",
+    ///                                  comma separated), then one comma-separated line per sample
+    ///   PATTERN:TRIGGER? | PATTERN:TRIGGER ON|OFF    a run waits for the external trigger
+    ///   PATTERN:EDGE? | PATTERN:EDGE &lt;type&gt;
+    ///   TRIGOUT? | TRIGOUT &lt;mode&gt;    trigger-out action (model TriggerOutModes)
+    ///   THRESHOLD? &lt;port&gt; CURRENT|POWER | THRESHOLD &lt;port&gt; CURRENT|POWER &lt;uA|uW&gt;   -1 = disabled
+    ///   PATTERN? &lt;port&gt;  * | PATTERN &lt;port&gt; [&lt;ms&gt;:&lt;mV&gt; ...]   points, one "&lt;ms&gt;:&lt;mV&gt;" per line
+    ///   REPEATS? | REPEATS &lt;n&gt;
+    ///   PATTERN:RUN &lt;n&gt;|CYCLE | PATTERN:STOP | PATTERN:END | PATTERN:STATE? (RUNNING or STOPPED)
     /// Every command and reply line is raised through ScriptLineSent. In DemoMode nothing is sent.
     /// </summary>
     public partial class TorridonPowerModule : TorridonPowerModuleBase, ITorridonBaseModule
@@ -304,7 +327,7 @@ namespace Renmeza.Torridon.StandardModules
         #region Sync, output mode, cable and fixture
 
         /// <summary>
-        /// Reads the output mode, power state, and each port's level and limit.
+        /// Reads the output mode, power state, and each port's level, limit and pattern.
         /// </summary>
         public CommandResponse SyncFromDevice()
         {
@@ -314,9 +337,11 @@ namespace Renmeza.Torridon.StandardModules
             var responses = new List<CommandResponse> { GetOutputMode(out mode, true), GetPowerUpState(out on, true) };
             foreach (var port in mPorts)
             {
+                List<OutputPort.PowerModulePatternPoint> points;
                 responses.Add(GetPortDcLevel(port.PortName, out value, true));
                 value = port.UserOutputVoltageLimit;
                 responses.Add(GetPortVoltageLimit(port.PortName, ref value));
+                responses.Add(GetPatternPoints(port.PortName, out points, true));
             }
             return responses.FirstOrDefault(r => r.Status != CommandResponse_Status.OK) ?? responses[0];
         }
