@@ -1,20 +1,22 @@
+using System.Drawing;
+
 namespace TestMonkey.Properties
 {
     /// <summary>
-    /// The program's resources, embedded in the assembly.
+    /// The program's resources.
     /// </summary>
     internal class Resources
     {
         /// <summary>
-        /// The application icon (a blank placeholder).
+        /// The application icon: a blank 16x16 placeholder, as the program has no artwork.
         /// </summary>
-        internal static System.Drawing.Icon TestMonkey
+        internal static Icon TestMonkey
         {
             get
             {
-                using (System.IO.Stream icon = typeof(Resources).Assembly.GetManifestResourceStream("TestMonkey.Properties.TestMonkey.ico"))
+                using (Bitmap blank = new Bitmap(16, 16))
                 {
-                    return new System.Drawing.Icon(icon);
+                    return Icon.FromHandle(blank.GetHicon());
                 }
             }
         }
