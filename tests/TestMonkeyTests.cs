@@ -9,66 +9,91 @@ namespace Tests
 {
     /// <summary>
     /// TestMonkey as Program.Main joins it (controller, selection screen, power-module screen)
-    /// against a stand-in module on 127.0.0.1, driven through the windows' controls by name.
+    /// against a stand-in module on 127.0.0.1, shared by the tests of the windows, which drive
+    /// them through their controls by name.
     /// </summary>
-    public class TestMonkeyTests : IClassFixture<TestMonkeyTests.Program>
+    public class TestMonkeyProgram : IDisposable
     {
-        public class Program : IDisposable
+        public const string Address = "127.0.0.1", Serial = "2000-01-901";
+        private StandIn mStandIn = new StandIn(Address, "--serial " + Serial);
+        private readonly TCPComms mDirect = new TCPComms(Address, -1, 3000);
+        public InternalController Controller;
+        public PowerMainScreen Screen;
+
+        public TestMonkeyProgram()
         {
-            public const string Address = "127.0.0.1", Serial = "2000-01-901";
-            private readonly StandIn mStandIn = new StandIn(Address, "--serial " + Serial);
-            private readonly TCPComms mDirect = new TCPComms(Address, -1, 3000);
-            public InternalController Controller;
-            public PowerMainScreen Screen;
+            mDirect.OpenPort();
+            Ui.Run(() => Controller = new InternalController());
+        }
 
-            public Program()
+        /// <summary>
+        /// What the stand-in answers, asked over a connection of the test's own.
+        /// </summary>
+        public string Query(string Command)
+        {
+            if (!mDirect.IsPortOpen) mDirect.OpenPort();
+            return string.Join(" ", mDirect.RunCommand(Command).TerminalResponse);
+        }
+
+        /// <summary>
+        /// Searches for the stand-in from the selection screen and connects to it.
+        /// </summary>
+        public void OpenScreen()
+        {
+            if (Screen != null && !Screen.IsDisposed) return;
+            Form selection = Controller.SelectionScreen;
+            selection.Show();
+            Ui.Find<TextBox>(selection, "tbIpAddress").Text = Address;
+            Ui.Find<Button>(selection, "bSearchIp").PerformClick();
+            TreeView modules = Ui.Find<TreeView>(selection, "treeModules");
+            Assert.True(Ui.WaitFor(() => modules.Nodes.Count > 0));
+            modules.SelectedNode = modules.Nodes[0];
+            Ui.Find<Button>(selection, "bConnect").PerformClick();
+            Screen = Application.OpenForms.OfType<PowerMainScreen>().Single();
+            Assert.True(Ui.WaitFor(() => Ui.Find<TextBox>(Screen, "tb12vValue").Text != ""));
+        }
+
+        /// <summary>
+        /// Stops the stand-in, so that the module stops answering, or starts it again (afresh).
+        /// </summary>
+        public void SetStandInRunning(bool Running)
+        {
+            if (Running)
             {
-                mDirect.OpenPort();
-                Ui.Run(() => Controller = new InternalController());
+                mStandIn = new StandIn(Address, "--serial " + Serial);
             }
-
-            /// <summary>
-            /// What the stand-in answers, asked over a connection of the test's own.
-            /// </summary>
-            public string Query(string Command)
+            else
             {
-                return string.Join(" ", mDirect.RunCommand(Command).TerminalResponse);
-            }
-
-            /// <summary>
-            /// Searches for the stand-in from the selection screen and connects to it.
-            /// </summary>
-            public void OpenScreen()
-            {
-                if (Screen != null) return;
-                Form selection = Controller.SelectionScreen;
-                selection.Show();
-                Ui.Find<TextBox>(selection, "tbIpAddress").Text = Address;
-                Ui.Find<Button>(selection, "bSearchIp").PerformClick();
-                TreeView modules = Ui.Find<TreeView>(selection, "treeModules");
-                Assert.True(Ui.WaitFor(() => modules.Nodes.Count > 0));
-                modules.SelectedNode = modules.Nodes[0];
-                Ui.Find<Button>(selection, "bConnect").PerformClick();
-                Screen = Application.OpenForms.OfType<PowerMainScreen>().Single();
-                Assert.True(Ui.WaitFor(() => Ui.Find<TextBox>(Screen, "tb12vValue").Text != ""));
-            }
-
-            public void Dispose()
-            {
-                Ui.Run(() =>
-                {
-                    if (Screen != null) Screen.Close();
-                    Controller.InternalController_FormClosing(null, null);
-                    Controller.Close();
-                });
                 mDirect.Close();
                 mStandIn.Dispose();
             }
         }
 
-        private readonly Program mProgram;
+        public void Dispose()
+        {
+            Ui.Run(() =>
+            {
+                if (Screen != null) Screen.Close();
+                Controller.InternalController_FormClosing(null, null);
+                Controller.Close();
+            });
+            mDirect.Close();
+            mStandIn.Dispose();
+        }
+    }
 
-        public TestMonkeyTests(Program Program)
+    [CollectionDefinition("TestMonkey")]
+    public class TestMonkeyCollection : ICollectionFixture<TestMonkeyProgram> { }
+
+    /// <summary>
+    /// Jobs 1-5: access control, finding and connecting, outputs, measurements.
+    /// </summary>
+    [Collection("TestMonkey")]
+    public class TestMonkeyTests
+    {
+        private readonly TestMonkeyProgram mProgram;
+
+        public TestMonkeyTests(TestMonkeyProgram Program)
         {
             mProgram = Program;
         }
@@ -90,7 +115,7 @@ namespace Tests
             {
                 mProgram.OpenScreen();
                 TreeView modules = Ui.Find<TreeView>(mProgram.Controller.SelectionScreen, "treeModules");
-                Assert.StartsWith(Program.Serial + " - Power Module (QTL2000-01)", modules.Nodes[0].Text);
+                Assert.StartsWith(TestMonkeyProgram.Serial + " - Power Module (QTL2000-01)", modules.Nodes[0].Text);
             });
         }
 
@@ -100,7 +125,7 @@ namespace Tests
             Ui.Run(() =>
             {
                 mProgram.OpenScreen();
-                Assert.Equal("TestMonkey 2 - " + Program.Serial + " - Power Module", mProgram.Screen.Text);
+                Assert.Equal("TestMonkey 2 - " + TestMonkeyProgram.Serial + " - Power Module", mProgram.Screen.Text);
                 Assert.False(mProgram.Controller.SelectionScreen.Visible);
             });
         }

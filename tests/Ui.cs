@@ -17,8 +17,9 @@ namespace Tests
     {
         private static readonly BlockingCollection<Action> mWork = new BlockingCollection<Action>();
         public static readonly List<string> Messages = new List<string>();
-        /// <summary>The button pressed in the next message boxes, and in the override dialog.</summary>
-        public static DialogResult Answer = DialogResult.OK;
+        /// <summary>The button pressed in a message box, chosen from its text.</summary>
+        public static Func<string, DialogResult> Answer = Text => DialogResult.OK;
+        /// <summary>The button pressed in the output override dialog.</summary>
         public static string OverrideChoice = "b3V3";
 
         static Ui()
@@ -40,8 +41,9 @@ namespace Tests
             {
                 if (form.GetType().Name == "MessageBoxForm" && form.Visible)
                 {
-                    Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                    form.DialogResult = Answer;
+                    string text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    Messages.Add(text);
+                    form.DialogResult = Answer(text);
                 }
                 else if (form is TestMonkey.OutputOverrideSelect && form.Visible)
                 {
