@@ -6,7 +6,7 @@
 // when powered, clamped at the limit; current from a fixed load per port).
 // Stand-in options, sent as commands: OPTION FIXTURE 5V|3V3|NONE fits a fixture (which fixes the
 // output mode) or removes it (which leaves the output DISABLED); OPTION FAULT <text>|NONE injects
-// a fault or clears them.
+// a fault or clears them; OPTION TEMPERATURE <port>|Unit <degrees C> sets a temperature it reports.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,8 +17,8 @@ namespace DeviceStandIn
     public partial class SimulatedModule
     {
         static readonly int[] LoadOhms = { 25, 20 };
-        static readonly int[] Temperatures = { 35, 33 };
-        const int UnitTemperature = 30;
+        // Temperatures of port 0, port 1 and the unit.
+        readonly int[] mTemperature = { 35, 33, 30 };
 
         readonly Stopwatch mClock = Stopwatch.StartNew();
 
@@ -59,7 +59,7 @@ namespace DeviceStandIn
             Set("CAPACITANCE", a => mCapacitance[Port(a[0])] = IsOn(a[1]));
             Add("MEASURE?", a => Enumerable.Range(0, 2).SelectMany(p => new[] {
                 PortName(p) + " VOLTAGE " + Measured(p, Now), PortName(p) + " CURRENT " + Measured(p, Now) / LoadOhms[p] }).ToList());
-            Add("TEMPERATURE?", a => Lines((a[0] == "Unit" ? UnitTemperature : Temperatures[Port(a[0])]).ToString()));
+            Add("TEMPERATURE?", a => Lines(mTemperature[a[0] == "Unit" ? 2 : Port(a[0])].ToString()));
             Add("FAULT?", a => mFaults.Count > 0 ? mFaults.ToList() : Lines("OK"));
             Set("FAULT:RESET", a => mFaults.Clear());
             Add("TEST?", a => Lines("OK"));
@@ -73,6 +73,7 @@ namespace DeviceStandIn
                 mFixChange = true;
             });
             Set("OPTION FAULT", a => { if (a[0] == "NONE") mFaults.Clear(); else mFaults.Add(string.Join(" ", a)); });
+            Set("OPTION TEMPERATURE", a => mTemperature[a[0] == "Unit" ? 2 : Port(a[0])] = int.Parse(a[1]));
             AddRecordingAndPatternCommands();
         }
 
