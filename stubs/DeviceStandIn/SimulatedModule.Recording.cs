@@ -73,7 +73,13 @@ namespace DeviceStandIn
                 .Concat(mSamples.Select(s => string.Join(",", s))).ToList());
 
             Add("PATTERN:TRIGGER?", a => Lines(OnOff(mPatternTrigger)));
-            Set("PATTERN:TRIGGER", a => mPatternTrigger = IsOn(a[0]));
+            Set("PATTERN:TRIGGER", a =>
+            {
+                // ON arms a run of the set repeats that waits for the trigger; OFF drops a run still waiting.
+                mPatternTrigger = IsOn(a[0]);
+                if (mPatternTrigger && !mRunning) { mPasses = mRepeats; mRunning = true; }
+                else if (!mPatternTrigger && mRunning && double.IsNaN(mRunStart)) mRunning = false;
+            });
             Add("PATTERN:EDGE?", a => Lines(mPatternEdge));
             Set("PATTERN:EDGE", a => mPatternEdge = a[0]);
             Add("TRIGOUT?", a => Lines(mTrigOut));

@@ -64,7 +64,9 @@ namespace Renmeza.Torridon.StandardModules
     ///                                  reading clears TRIGGERED, FIX_CHANGE and COMPLETE
     ///   RECORD:DATA?  *                "PERIOD &lt;us&gt;", a line of channel names ("12v VOLTAGE",
     ///                                  comma separated), then one comma-separated line per sample
-    ///   PATTERN:TRIGGER? | PATTERN:TRIGGER ON|OFF    a run waits for the external trigger
+    ///   PATTERN:TRIGGER? | PATTERN:TRIGGER ON|OFF    a run waits for the external trigger; ON also
+    ///                                  arms a run of REPEATS passes at once (PATTERN:STATE? RUNNING
+    ///                                  while it waits), OFF drops a run still waiting
     ///   PATTERN:EDGE? | PATTERN:EDGE &lt;type&gt;
     ///   TRIGOUT? | TRIGOUT &lt;mode&gt;    trigger-out action (model TriggerOutModes)
     ///   THRESHOLD? &lt;port&gt; CURRENT|POWER | THRESHOLD &lt;port&gt; CURRENT|POWER &lt;uA|uW&gt;   -1 = disabled
