@@ -10,7 +10,8 @@ namespace TestMonkey
 {
     /// <summary>
     /// The record viewer: reads the recording from the module's memory and charts each recorded
-    /// channel against time, one band per channel. Refresh reads it again.
+    /// channel against time, one band per channel. Refresh reads it again, and so does each
+    /// "View Record" (which shows the one viewer the screen keeps and brings it to the front).
     /// </summary>
     public class PowerRecordViewer : Form
     {
@@ -37,7 +38,12 @@ namespace TestMonkey
             bar.Controls.AddRange(new Control[] { mStatus, refresh });
             Controls.Add(mGraph);
             Controls.Add(bar);
-            Load += delegate { ReadRecording(); };
+        }
+
+        public new void BringToFront()
+        {
+            ReadRecording();
+            base.BringToFront();
         }
 
         /// <summary>
