@@ -167,6 +167,9 @@ namespace Tests
                 Ui.Find<Button>(screen, "bPowerUp").PerformClick();
                 Assert.Equal("3V3", mProgram.Query("MODE?"));
                 Assert.Equal("3v3 Channel", Ui.Find<Label>(screen, "lab5v").Text);
+                mode.SelectedItem = "5V";
+                Ui.Find<NumericUpDown>(screen, "numeric12vOutputVoltageLimit").Value = 14400;
+                mProgram.Query("POWER OFF");
             });
         }
 
