@@ -322,7 +322,7 @@ namespace Renmeza.Torridon.Devices {
         /// </summary>
         public bool ScanJustCompleted { get {
             if (mScanInProgress && !mUsbScanInProgress && !mSerialScanInProgress && !mEthernetScanInProgress
-                    && mUdpPacketsBeingProcessed < 1 && !mDeviceBeingProcessed && (mFoundDevices.Count < 1)) {
+                    && mUdpPacketsBeingProcessed < 1 && (mFoundDevices.Count < 1) && !mDeviceBeingProcessed) {
                 //All of the scans have completed, and all available devices have been found
                 mScanInProgress = false;
                 return true;
@@ -2878,13 +2878,15 @@ namespace Renmeza.Torridon.Devices {
             // overlap.
             if (mDeviceBeingProcessed) { return; }
             AttachedDevice FoundDevice;
+            // Set before a device leaves the queue (ScanJustCompleted reads the queue first), so a
+            // device being listed is never missed by both checks.
+            mDeviceBeingProcessed = true;
             while (mFoundDevices.TryDequeue(out FoundDevice)) {
-                mDeviceBeingProcessed = true;
                 if (FoundDevice != null) {
                     DeviceDiscovered(FoundDevice);
                 }
-                mDeviceBeingProcessed = false;
             }
+            mDeviceBeingProcessed = false;
         }
         public void UdpPacketRecieved(IAsyncResult ar) {
             // Counted so that ScanJustCompleted waits until callbacks in progress have finished.

@@ -39,7 +39,25 @@ namespace Renmeza.Torridon.Terminal
 
         public abstract SynchronousResponseReader RunCommand(string Command);
 
-        public abstract AsyncResponseReader BeginTerminalCommand(string Command, ReaderType ReadType, ReaderParseMode ParseMode);
+        /// <summary>
+        /// Runs the command in the background; with StripTerminalAddress the port address is
+        /// removed from each reply line.
+        /// </summary>
+        public virtual AsyncResponseReader BeginTerminalCommand(string Command, ReaderType ReadType, ReaderParseMode ParseMode)
+        {
+            return new AsyncResponseReader(() =>
+            {
+                SynchronousResponseReader response = RunCommand(Command);
+                if (ParseMode == ReaderParseMode.StripTerminalAddress)
+                {
+                    for (int i = 0; i < response.TerminalResponse.Count; i++)
+                    {
+                        response.TerminalResponse[i] = StripPortAddress(response.TerminalResponse[i]);
+                    }
+                }
+                return response;
+            });
+        }
 
         public abstract bool SetToBootloaderMode();
 

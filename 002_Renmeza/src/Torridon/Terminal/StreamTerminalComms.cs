@@ -104,26 +104,6 @@ namespace Renmeza.Torridon.Terminal
             }
         }
 
-        /// <summary>
-        /// Runs the command in the background; with StripTerminalAddress the port address is
-        /// removed from each reply line.
-        /// </summary>
-        public override AsyncResponseReader BeginTerminalCommand(string Command, ReaderType ReadType, ReaderParseMode ParseMode)
-        {
-            return new AsyncResponseReader(() =>
-            {
-                SynchronousResponseReader response = RunCommand(Command);
-                if (ParseMode == ReaderParseMode.StripTerminalAddress)
-                {
-                    for (int i = 0; i < response.TerminalResponse.Count; i++)
-                    {
-                        response.TerminalResponse[i] = StripPortAddress(response.TerminalResponse[i]);
-                    }
-                }
-                return response;
-            });
-        }
-
         public override bool SetToBootloaderMode()
         {
             return RunCommand("conf mode boot").Success;
