@@ -29,7 +29,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ScriptWindowSendsCommandsAndSyncsAfterASetting()
+        public void ScriptWindowSendsCommandsAndSyncsAfterASettingOnly()
         {
             Ui.Run(() =>
             {
@@ -45,6 +45,14 @@ namespace Tests
                 Ui.Find<TextBox>(script, "tbCommand").Text = "LEVEL 12v 8000";
                 Ui.Find<Button>(script, "bSend").PerformClick();
                 Assert.Equal(8000, Ui.Find<NumericUpDown>(mProgram.Screen, "numeric12vDcLevel").Value);
+
+                // A query with an argument is answered without a full sync.
+                int syncs = 0;
+                script.FullSync_Required += () => syncs++;
+                Ui.Find<TextBox>(script, "tbCommand").Text = "LEVEL? 12v";
+                Ui.Find<Button>(script, "bSend").PerformClick();
+                Assert.Equal("  8000", log.Items.Cast<string>().Last());
+                Assert.Equal(0, syncs);
 
                 Ui.Find<Button>(script, "bEventLog").PerformClick();
                 Form events = Application.OpenForms.Cast<Form>().Single(form => form.Text == "Event Log");

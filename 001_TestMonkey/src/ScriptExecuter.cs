@@ -74,7 +74,7 @@ namespace TestMonkey
                 AppendLogLine(new CommsLogLine(CommsLogLine_Type.DTS_EXCEPTION, reply.Error));
             }
             mCommand.Clear();
-            if (!Command.Trim().EndsWith("?"))
+            if (!Command.Trim().Split(' ')[0].EndsWith("?"))
             {
                 RaiseFullSync();
             }

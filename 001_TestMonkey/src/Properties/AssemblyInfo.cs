@@ -1,0 +1,4 @@
+using System.Reflection;
+
+[assembly: AssemblyVersion("2.0.0.0")]
+[assembly: AssemblyFileVersion("2.0.0.0")]
