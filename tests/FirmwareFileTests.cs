@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Renmeza.JTAG;
@@ -50,6 +51,22 @@ namespace Tests
             Assert.Equal("FPGA", info.GetOption("TARGET"));
             Assert.Null(info.GetOption("Missing"));
             Assert.Equal(new[] { "1,2,Desc", "QTL1,QTL2", "CryptCode=true,Target=FPGA" }, info.GetHeaderStrings());
+
+            // A one-character option name and an empty options line are kept, and the version is
+            // written as it is read whatever the culture.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                info = FWHeaderInfo.ParseRenmezaFWHeader("1,1.5,Desc", "QTL1", "a=b");
+                Assert.Equal("b", info.GetOption("a"));
+                Assert.Equal(new[] { "1,1.5,Desc", "QTL1", "a=b" }, info.GetHeaderStrings());
+                Assert.Equal(new[] { "1,1.5,Desc", "QTL1", "" }, FWHeaderInfo.ParseRenmezaFWHeader("1,1.5,Desc", "QTL1", "").GetHeaderStrings());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -65,6 +65,12 @@ namespace Tests
                 Search(plain, "127.0.0.11");
                 Assert.Equal(new[] { CommsType.Tcp, CommsType.Telnet }, Assert.Single(plain.AttachedDevices).AvailableConnectionTypes.Keys.ToArray());
                 plain.Close();
+
+                // With no preference order set, every Ethernet transport is probed.
+                LocateDevices unordered = new LocateDevices(new LocateParameters { openParameters = new OpenParameters() });
+                Search(unordered, "127.0.0.11");
+                Assert.Equal(new[] { CommsType.Rest, CommsType.Tcp, CommsType.Telnet }, Assert.Single(unordered.AttachedDevices).AvailableConnectionTypes.Keys.ToArray());
+                unordered.Close();
             }
         }
 
@@ -91,6 +97,16 @@ namespace Tests
                 Assert.True(locator.ConnectToDevice(device));
                 Assert.Equal(CommsType.Rest, device.DeviceTarget.DeviceComms);
                 Assert.Equal(new[] { "2000-01-012" }, device.ExecuteTerminalCommand("*SERIAL?").TerminalResponse);
+                locator.Close();
+            }
+
+            // A module that gives no UDP reply is found over its terminal instead.
+            using (new StandIn("127.0.0.17", "--serial 2000-01-017 --no-udp"))
+            {
+                LocateDevices locator = Locator();
+                locator.UdpEnabled = true;
+                Search(locator, "127.0.0.17");
+                Assert.Equal(new[] { CommsType.Rest, CommsType.Tcp, CommsType.Telnet }, Assert.Single(locator.AttachedDevices).AvailableConnectionTypes.Keys.ToArray());
                 locator.Close();
             }
         }
@@ -143,6 +159,16 @@ namespace Tests
                 Assert.True(locator.ConnectToDevice(module));
                 Assert.Equal(new[] { "2000-01-142" }, module.ExecuteTerminalCommand("*SERIAL?").TerminalResponse);
                 locator.Close();
+
+                // Modules that the preference order leaves out are not listed, and the scan still
+                // completes.
+                LocateDevices tcpOnly = Locator();
+                tcpOnly.ConnectionPreferenceOrder = new[] { CommsType.Tcp };
+                Search(tcpOnly, "127.0.0.14");
+                scan = tcpOnly.SearchForControllerSubDevices(Assert.Single(tcpOnly.AttachedDevices), true, out error);
+                Assert.True(WaitFor(() => tcpOnly.GetStatusOfScan(scan) == ScanStautus.Complete));
+                Assert.Single(tcpOnly.AttachedDevices);
+                tcpOnly.Close();
             }
         }
 

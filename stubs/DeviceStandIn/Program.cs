@@ -24,7 +24,7 @@ namespace DeviceStandIn
         private const string DiscoveryRequest = "Discovery: Who is out there?";
 
         private const string Usage = "options: [--address 127.0.0.1] [--serial S] [--part P] [--name N] [--enclosure E]"
-            + " [--controller] [--module PORT=SERIAL,PART,NAME]...";
+            + " [--controller] [--module PORT=SERIAL,PART,NAME]... [--no-udp]";
 
         private static SimulatedModule mModule;
 
@@ -32,7 +32,7 @@ namespace DeviceStandIn
         {
             IPAddress address = IPAddress.Loopback;
             string serial = "2000-01-001", part = "QTL2000-01", name = null, enclosure = null;
-            bool controller = false;
+            bool controller = false, udp = true;
             var modules = new SortedDictionary<string, SimulatedModule>();
             try
             {
@@ -46,6 +46,7 @@ namespace DeviceStandIn
                         case "--name": name = Args[++i]; break;
                         case "--enclosure": enclosure = Args[++i]; break;
                         case "--controller": controller = true; break;
+                        case "--no-udp": udp = false; break;
                         case "--module":
                             string[] portAndIdentity = Args[++i].Split(new[] { '=' }, 2);
                             string[] identity = portAndIdentity[1].Split(new[] { ',' }, 3);
@@ -69,7 +70,7 @@ namespace DeviceStandIn
             Listen(address, TCPComms.DefaultPort, false);
             Listen(address, TelnetPort, true);
             ServeHttp(address);
-            ServeUdp(address);
+            if (udp) { ServeUdp(address); }
             Console.WriteLine("Listening on " + address);
 
             while (Console.In.ReadLine() != null) { }

@@ -64,7 +64,7 @@ namespace Renmeza.JTAG
 
                 //Read data file
                 fileInfo = new FileInfo(DataFilePath);
-                FileStream FileReadStream = new FileStream(DataFilePath, FileMode.Open);
+                FileStream FileReadStream = new FileStream(DataFilePath, FileMode.Open, FileAccess.Read);
                 // A file over 2 GB overflows the int cast below and lands in the catch.
                 Image.Data = new byte[fileInfo.Length];
                 BinaryReader br = new BinaryReader(FileReadStream);
@@ -73,7 +73,7 @@ namespace Renmeza.JTAG
 
                 //Read algo file
                 fileInfo = new FileInfo(AlgoFilePath);
-                FileReadStream = new FileStream(AlgoFilePath, FileMode.Open);
+                FileReadStream = new FileStream(AlgoFilePath, FileMode.Open, FileAccess.Read);
                 Image.Algo = new byte[fileInfo.Length];
                 br = new BinaryReader(FileReadStream);
                 br.Read(Image.Algo, 0, (int)fileInfo.Length);
@@ -127,12 +127,13 @@ namespace Renmeza.JTAG
             long ImageOffset = 0;
 
             JtagImage QfwImage = null;
+            StreamReader Reader = null;
             try
             {
                 QfwImage = new JtagImage();
 
                 //Pass the 3 initial String lines just to get past them
-                StreamReader Reader = new StreamReader(QfwFilePath);
+                Reader = new StreamReader(QfwFilePath);
                 // The + 2 assumes CRLF line endings and single-byte characters; LF-only files
                 // would put the binary offset too early.
                 ImageOffset += Reader.ReadLine().Length + 2;
@@ -181,6 +182,10 @@ namespace Renmeza.JTAG
             {
                 QfwImage = null;
             }
+            finally
+            {
+                if (Reader != null) Reader.Close();
+            }
 
             return QfwImage;
 
@@ -193,6 +198,7 @@ namespace Renmeza.JTAG
         public static bool CreateQFW(string AlgoFile, string DataFile, string QfwOutputFile, string Header1, string Header2)
         {
             bool Return = false;
+            Stream InputA = null, InputD = null, Output = null;
 
             try
             {
@@ -203,11 +209,11 @@ namespace Renmeza.JTAG
                 fileInfo = new FileInfo(AlgoFile);
                 long fileSizeA = fileInfo.Length;
 
-                Stream InputA = new FileStream(AlgoFile, FileMode.Open);
+                InputA = new FileStream(AlgoFile, FileMode.Open, FileAccess.Read);
                 BinaryReader brAlgo = new BinaryReader(InputA);
-                Stream InputD = new FileStream(DataFile, FileMode.Open);
+                InputD = new FileStream(DataFile, FileMode.Open, FileAccess.Read);
                 BinaryReader brData = new BinaryReader(InputD);
-                Stream Output = new FileStream(QfwOutputFile, FileMode.Create);
+                Output = new FileStream(QfwOutputFile, FileMode.Create);
                 BinaryWriter bwOut = new BinaryWriter(Output);
 
                 //Write header lines
@@ -256,6 +262,12 @@ namespace Renmeza.JTAG
             catch
             {
                 Return = false;
+            }
+            finally
+            {
+                if (InputA != null) InputA.Close();
+                if (InputD != null) InputD.Close();
+                if (Output != null) Output.Close();
             }
 
 

@@ -114,7 +114,7 @@ namespace Renmeza.JTAG
                 else Status = JtagReturnStatus.FailComms;
 
                 //Did we timeout waiting for events
-                if (TimeAdd >= 20000) Progress.Abort = true;
+                if (TimeAdd > 20000) Progress.Abort = true;
 
                 //Did we fail due to a user initiated abort?
                 if (Progress.Abort == true) Status = JtagReturnStatus.FailAborted;
@@ -209,7 +209,7 @@ namespace Renmeza.JTAG
             }//for all requests
 
             //Did we timeout waiting for events
-            if (TimeAdd >= 20000) Status = JtagReturnStatus.FailAborted;
+            if (TimeAdd > 20000) Status = JtagReturnStatus.FailAborted;
             // Reports whatever is left of 100% on every exit path, including failure, so the UI
             // bar always ends full.
             double progressLeft = ProgressUI - ProgressCounter;

@@ -93,7 +93,8 @@ namespace Renmeza.Torridon.Devices {
         private System.Timers.Timer mCheckFoundDevicesTimer;
         /// <summary>
         /// These counters and flags are read across threads without a lock, so they are volatile.
-        /// Increments such as ++ and -- are still read-modify-write and are not atomic.
+        /// Increments such as ++ and -- are still read-modify-write and are not atomic, so the
+        /// UDP packet count, changed by concurrent receive callbacks, uses Interlocked.
         /// </summary>
         private volatile int
             mUsbScanCounter, mSerialScanCounter, mEthernetScanCounter,
@@ -290,14 +291,16 @@ namespace Renmeza.Torridon.Devices {
         public bool ScanWasCancelled { get { bool tmp = mScanCancelled; mScanCancelled = false; return tmp; } }
         public EnumeratedDeviceTarget.CommsType[] ConnectionPreferenceOrder { set { mConnectionPreferenceOrder = value; } }
         /// <summary>
-        /// The copy is made without mAttachedDevicesLock. A list changed by the timer thread during
-        /// CopyTo can make the count and the contents disagree.
+        /// The copy is made under mAttachedDevicesLock, so the timer thread cannot change the list
+        /// during CopyTo.
         /// </summary>
         public AttachedDevice[] AttachedDevices {
             get {
-                AttachedDevice[] foundDevices = new AttachedDevice[mAttachedDevices.Count];
-                mAttachedDevices.CopyTo(foundDevices);
-                return foundDevices;
+                lock (mAttachedDevicesLock) {
+                    AttachedDevice[] foundDevices = new AttachedDevice[mAttachedDevices.Count];
+                    mAttachedDevices.CopyTo(foundDevices);
+                    return foundDevices;
+                }
             }
         }
         public int LockedUsbDevices { get { return mLockedUsbDevices.Count; } }
@@ -393,7 +396,11 @@ namespace Renmeza.Torridon.Devices {
                 if (!mArrayControllerScanners.ContainsKey(ArrayController.IdentityInfo.SerialNumber)) {
                     subDeviceWorker = new BackgroundWorker();
                     subDeviceWorker.WorkerSupportsCancellation = true;
-                    subDeviceWorker.DoWork += ScanForSubDevices;
+                    // A scan that throws keeps the scan ID that ScanForSubDevices set first as its
+                    // Result, so it still completes; its error is kept for ErrorForControllerScan.
+                    subDeviceWorker.DoWork += (object sender, DoWorkEventArgs work) => {
+                        try { ScanForSubDevices(sender, work); } catch (Exception eSubScan) { mArrayControllerScansErrors[ArrayController.IdentityInfo.PrimarySerialNumber] = eSubScan.Message; }
+                    };
                     // The worker returns the scan ID as its Result, so the completion handler
                     // knows which entry to mark. The controller is looked up again by identity
                     // because it may have been removed from the list while the scan ran.
@@ -877,16 +884,17 @@ namespace Renmeza.Torridon.Devices {
             foreach (AttachedDevice device in SubDevices) {
                 mFoundDevices.Enqueue(device);
                 // Each child must reach mAttachedDevices before the next one is queued, so they
-                // are inserted in order. This busy-wait never ends if DeviceDiscovered drops the
-                // device or merges it into another.
-                while (!mAttachedDevices.Contains(device)) { Thread.Sleep(50); }  //Ensure that a sub-device cannot be added to the collection before the device that it is a sub-device of
+                // are inserted in order. A child that DeviceDiscovered drops or merges into another
+                // is waited for only until it has left the queue and been processed.
+                while (!mAttachedDevices.Contains(device) && (mFoundDevices.Contains(device) || mDeviceBeingProcessed)) { Thread.Sleep(50); }  //Ensure that a sub-device cannot be added to the collection before the device that it is a sub-device of
             }
 
             Controller.HasBeenScannedForSubDevices = true;
         }
         /// <summary>
         /// Each call makes a new worker. The IsBusy test below applies only to this new worker, so
-        /// it is always false there.
+        /// it is always false there. A previous worker still finishing leaves the in-progress
+        /// flag to the new one.
         /// </summary>
         private void StartUsbScan() {
             mScanCancelled = false;
@@ -894,7 +902,7 @@ namespace Renmeza.Torridon.Devices {
             mUsbScanner.WorkerSupportsCancellation = true;
             mUsbScanner.DoWork += ScanForUsbDevices;
             mUsbScanner.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs complete) => {
-                mUsbScanInProgress = false;
+                if (sender == mUsbScanner) { mUsbScanInProgress = false; }
                 if ( ((BackgroundWorker)sender).CancellationPending ) {
                     mScansProgress.TryUpdate((int)complete.Result, ScanStautus.Cancelled, mScansProgress[(int)complete.Result]);
                 } else {
@@ -917,7 +925,7 @@ namespace Renmeza.Torridon.Devices {
             mSerialScanner.WorkerSupportsCancellation = true;
             mSerialScanner.DoWork += ScanForSerialDevices;
             mSerialScanner.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs complete) => {
-                mSerialScanInProgress = false;
+                if (sender == mSerialScanner) { mSerialScanInProgress = false; }
                 if ( ((BackgroundWorker)sender).CancellationPending ) {
                     mScansProgress.TryUpdate((int)complete.Result, ScanStautus.Cancelled, mScansProgress[(int)complete.Result]);
                 } else {
@@ -940,7 +948,7 @@ namespace Renmeza.Torridon.Devices {
             mEthernetScanner.WorkerSupportsCancellation = true;
             mEthernetScanner.DoWork += ScanForEthernetDevices;
             mEthernetScanner.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs complete) => {
-                mEthernetScanInProgress = false;
+                if (sender == mEthernetScanner) { mEthernetScanInProgress = false; }
                 if ( ((BackgroundWorker)sender).CancellationPending ) {
                     mScansProgress.TryUpdate((int)complete.Result, ScanStautus.Cancelled, mScansProgress[(int)complete.Result]);
                 } else {
@@ -1096,12 +1104,11 @@ namespace Renmeza.Torridon.Devices {
                                             Device.IdentificationErrors.Add("*IDN? Processor field is empty");
                                         } else {
                                             // The value splits at the first ',' into
-                                            // "number,version". With no comma, index is -1, so
-                                            // Substring(0,-1) throws and the exception leaves the
-                                            // method.
+                                            // "number,version". With no comma, it is all number
+                                            // and the empty version is reported invalid.
                                             index = UntrimmedLine.IndexOf(',');
-                                            string VersionNumber = UntrimmedLine.Substring(index + 1);
-                                            UntrimmedLine = UntrimmedLine.Substring(0, index);
+                                            string VersionNumber = index < 0 ? "" : UntrimmedLine.Substring(index + 1);
+                                            UntrimmedLine = index < 0 ? UntrimmedLine : UntrimmedLine.Substring(0, index);
                                             Device.IdentityInfo.FirmwareNumber = UntrimmedLine;
                                             try {
                                                 // Versions are parsed with the "en" culture so that
@@ -1367,6 +1374,8 @@ namespace Renmeza.Torridon.Devices {
                                                     result = false;
                                                 }
                                             }
+                                        } else {
+                                            result = false;
                                         }
                                     }
                                 } else {
@@ -1921,9 +1930,7 @@ namespace Renmeza.Torridon.Devices {
                 bytesToProcess = 16;
                 if (IdentityStr.Length < 16) { bytesToProcess = IdentityStr.Length; }
                 if (bytesToProcess > 0) {
-                    // Always takes 16 characters even when fewer remain. A short string throws and
-                    // the whole parse fails.
-                    string tmp = IdentityStr.Substring(0, 16);
+                    string tmp = IdentityStr.Substring(0, bytesToProcess);
                     if (tmp[0] != (char)0 && tmp.Trim().Length > 0) {
                         int pos = tmp.IndexOf(',');
                         if (pos != -1) {
@@ -1951,7 +1958,7 @@ namespace Renmeza.Torridon.Devices {
                     Device.IdentityInfo.PartNumber = idn.PartNumber;
                 }
 
-                String serialNo = IdentityStr.Substring(0, 16).Trim();
+                String serialNo = IdentityStr.Substring(0, Math.Min(16, IdentityStr.Length)).Trim();
                 if ( serialNo.Length>0 && serialNo[0]!=(char)0 ) {  //Have some text
                     int position = serialNo.LastIndexOf('-');
                     // The part number is the serial number up to its last '-'. For example,
@@ -2159,7 +2166,7 @@ namespace Renmeza.Torridon.Devices {
                     if ( commsObj.CheckComms() ) {  //Checks that the device is responding to commmands ( identification also checks this )
                         SynchronousResponseReader rawLines = commsObj.RunCommand("version");
                         List<String> lines = rawLines.TerminalResponse;
-                        if (rawLines.Success && lines[0].Contains("Firmware Version")) {
+                        if (rawLines.Success && lines.Count > 0 && lines[0].Contains("Firmware Version")) {
                             EnumeratedDeviceTarget foundTarget= new EnumeratedDeviceTarget();
                             foundTarget.DeviceComms = EnumeratedDeviceTarget.CommsType.Serial;
                             foundTarget.SerialPort = ComPort;
@@ -2221,9 +2228,9 @@ namespace Renmeza.Torridon.Devices {
                     if (InfoFromScan.SupportsUdp != UdpSupported.No) {
                         // Direct UDP queries are skipped while a broadcast client exists.
                         if (mUdp.UdpClient == null) {
-                            LocatedDevice = LocateUdpDevice(ip);
-                            if (LocatedDevice != null) {
-                                return LocatedDevice;
+                            AttachedDevice UdpDevice = LocateUdpDevice(ip);
+                            if (UdpDevice != null) {
+                                return UdpDevice;
                             }
                         }
                     }
@@ -2231,10 +2238,10 @@ namespace Renmeza.Torridon.Devices {
             }
             if (InfoFromScan.Connections.Count < 1) {
                 List<EnumeratedDeviceTarget.CommsType> Connections = new List<EnumeratedDeviceTarget.CommsType>();
-                // Assumes mConnectionPreferenceOrder is set. The first type that answers a real
-                // probe stops full probing. Later types are only added if ConnectionExists reports
-                // them.
-                foreach (EnumeratedDeviceTarget.CommsType preferenceOrderType in mConnectionPreferenceOrder) {
+                // Without a preference order every Ethernet type is probed. The first type that
+                // answers a real probe stops full probing. Later types are only added if
+                // ConnectionExists reports them.
+                foreach (EnumeratedDeviceTarget.CommsType preferenceOrderType in mConnectionPreferenceOrder ?? new EnumeratedDeviceTarget.CommsType[]{ EnumeratedDeviceTarget.CommsType.Rest, EnumeratedDeviceTarget.CommsType.Tcp, EnumeratedDeviceTarget.CommsType.Telnet }) {
                     if (!connectionFound) {
                         switch (preferenceOrderType) {
                             case EnumeratedDeviceTarget.CommsType.Rest:
@@ -2890,7 +2897,7 @@ namespace Renmeza.Torridon.Devices {
         }
         public void UdpPacketRecieved(IAsyncResult ar) {
             // Counted so that ScanJustCompleted waits until callbacks in progress have finished.
-            mUdpPacketsBeingProcessed++;
+            Interlocked.Increment(ref mUdpPacketsBeingProcessed);
             // Any callback, even one after cancellation, marks broadcasts as working. Later scans
             // then skip direct probes of addresses that answered over UDP.
             mUdpBroadcastWorking = true;
@@ -2919,7 +2926,7 @@ namespace Renmeza.Torridon.Devices {
             } catch (NullReferenceException) {
                 //No UDP listening is occouring
             } finally {
-                mUdpPacketsBeingProcessed--;
+                Interlocked.Decrement(ref mUdpPacketsBeingProcessed);
             }
         }
         protected virtual void OnNewDeviceFound(AttachedDevice DeviceAdded, ConnectionsChangedEventArgs e) {

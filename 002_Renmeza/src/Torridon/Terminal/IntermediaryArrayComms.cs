@@ -16,7 +16,7 @@ namespace Renmeza.Torridon.Terminal
         /// Shared reference count per parent connection, so the parent is only closed when its last
         /// intermediary closes.
         /// </summary>
-        private static ConcurrentDictionary<ITerminalComms, int> mConnectionsThroughController = null;
+        private static ConcurrentDictionary<ITerminalComms, int> mConnectionsThroughController = new ConcurrentDictionary<ITerminalComms, int>();
 
         private ITerminalComms mParent;
         private string mPort;
@@ -56,6 +56,7 @@ namespace Renmeza.Torridon.Terminal
 
                 // else we want to connect, but first use a command to check if any other thread is using it.
                 // if so they will retain control.
+                bool counted = mIsPortOpen;
                 mIsPortOpen = mParent.IsPortOpen;
 
                 if (!mIsPortOpen)
@@ -71,8 +72,8 @@ namespace Renmeza.Torridon.Terminal
                 }
 
                 // Counts one reference per successful open, including when the parent was already
-                // open.
-                if (IsPortOpen)
+                // open; an intermediary still open while its parent was closed keeps its one.
+                if (IsPortOpen && !counted)
                 {
                     mConnectionsThroughController.AddOrUpdate(mParent, 1, (key, oldValue) => oldValue + 1);
                 }
@@ -275,7 +276,7 @@ namespace Renmeza.Torridon.Terminal
     /// <remarks></remarks>
     public class TerminalCommsLock : IDisposable
     {
-        private static ConcurrentDictionary<ITerminalComms, Object> mLocks = null;
+        private static ConcurrentDictionary<ITerminalComms, Object> mLocks = new ConcurrentDictionary<ITerminalComms, object>();
         private ITerminalComms mCurrentConn;
         private bool mLocked;
         /// <summary>

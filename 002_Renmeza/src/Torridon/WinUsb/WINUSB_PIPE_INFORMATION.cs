@@ -3,9 +3,9 @@ using System.Runtime.InteropServices;
 namespace Renmeza.Torridon.WinUsb
 {
     /// <summary>
-    /// Pack = 1 removes padding, giving 4 + 1 + 2 + 1 = 8 bytes for interop.
+    /// Natural alignment, as in the native struct: 4 + 1 (+1 padding) + 2 + 1 (+3 padding) = 12 bytes.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    [StructLayout(LayoutKind.Sequential)]
     internal struct WINUSB_PIPE_INFORMATION
     {
         internal USBD_PIPE_TYPE PipeType;

@@ -163,9 +163,9 @@ namespace Renmeza.Torridon.Bootload.Firmware
                     foreach (string opt in value)
                     {
                         equals = opt.LastIndexOf("=");
-                        // Entries whose '=' is at index 0 or 1, or absent, leave a null slot;
-                        // GetOption skips nulls but GetHeaderStrings would throw.
-                        if (equals > 1)
+                        // Entries whose '=' is at index 0, or absent, leave a null slot;
+                        // GetOption and GetHeaderStrings skip nulls.
+                        if (equals > 0)
                         {
                             mOptions[i] = new OptionString(opt.Substring(0, equals), opt.Substring(equals + 1, opt.Length - equals - 1));
                         }
@@ -191,26 +191,25 @@ namespace Renmeza.Torridon.Bootload.Firmware
             try
             {
                 Results = new string[3];
-                // Always writes format 1, whatever HeaderVersion holds; the float uses the current
-                // culture, which may not parse back under "en".
-                Results[0] = 1 + "," + FirmwareVersion.ToString() + "," + FirmwareDescrip;
+                // Always writes format 1, whatever HeaderVersion holds; the float is written in
+                // "en", as ParseRenmezaFWHeader reads it.
+                Results[0] = 1 + "," + FirmwareVersion.ToString(System.Globalization.CultureInfo.GetCultureInfo("en")) + "," + FirmwareDescrip;
                 Results[1] = "";
-                foreach (string comp in mCompatibleProducts)
+                foreach (string comp in mCompatibleProducts ?? new string[0])
                 {
                     Results[1] += comp + ",";
                 }
                 Results[1] = Results[1].Trim(',');
                 Results[2] = "";
-                foreach (OptionString opt in mOptions)
+                foreach (OptionString opt in mOptions ?? new OptionString[0])
                 {
-                    Results[2] += opt.ToString() + ",";
+                    if (opt != null) Results[2] += opt.ToString() + ",";
                 }
                 Results[2] = Results[2].Trim(',');
 
             }
             catch
             {
-                // Null options, null compat list or null slots all end here.
                 Results = null;
             }
             return Results;
