@@ -419,6 +419,7 @@ namespace TestMonkey
 			}
 			catch (Exception ex)
 			{
+				resultOK = false;
 				ExceptionThrown("Failed to update screen controls", true, ex);
 			}
 			finally
@@ -568,83 +569,89 @@ namespace TestMonkey
 
 			mIsSyncing = true;
 
-			foreach (PowerModulePort port in mModule.Model_GetPortData())
+			try
 			{
-				// A failed read is marked -1. Only non-negative values replace the last shown
-				// ones, so a failed read leaves the previous reading on screen.
-				if (mModule.GetPortVoltageMeasurement(port.PortName, ref lastv4_2v).Status != CommandResponse_Status.OK)
+				foreach (PowerModulePort port in mModule.Model_GetPortData())
 				{
-					lastv4_2v = -1;
+					// A failed read is marked -1. Only non-negative values replace the last shown
+					// ones, so a failed read leaves the previous reading on screen.
+					if (mModule.GetPortVoltageMeasurement(port.PortName, ref lastv4_2v).Status != CommandResponse_Status.OK)
+					{
+						lastv4_2v = -1;
+					}
+					if (mModule.GetPortCurrentMeasurement(port.PortName, ref lastAmpsv4_2v).Status != CommandResponse_Status.OK)
+					{
+						lastAmpsv4_2v = -1;
+					}
+					if (mModule.GetPortTemperatureMeasurement(port.PortName, out lastTempv4_2v).Status != CommandResponse_Status.OK)
+					{
+						lastTempv4_2v = -1;
+					}
+					// Example: 5000 and 2000 give 5 * 2 * 1000 = 10000, rounded by the + 0.5 before
+					// the cast. A failed voltage or current read marks the power failed too.
+					lastPowerv4_2v = (lastv4_2v < 0 || lastAmpsv4_2v < 0) ? -1 : (int)((float)((lastv4_2v / (float)1000) * (lastAmpsv4_2v / (float)1000) * 1000) + 0.5); // Cast to get rid of the decimal places...
+
+					// Matching ignores case. "5v" and "3v3" both feed the second-rail controls. Port
+					// names other than these and "12v" update nothing.
+					if ((port.PortName.ToLower() == "5v") ||
+						(port.PortName.ToLower() == "3v3"))
+					{
+						if (lastv4_2v >= 0)
+						{
+							mLast5vValue = lastv4_2v;
+						}
+						if (lastAmpsv4_2v >= 0)
+						{
+							mLast5iValue = lastAmpsv4_2v;
+						}
+						if (lastPowerv4_2v >= 0)
+						{
+							mLast5pValue = lastPowerv4_2v;
+						}
+
+						tb5vValue.Text = mLast5vValue.ToString() + " mV";
+						tb5iValue.Text = mLast5iValue.ToString() + " mA";
+						tb5pValue.Text = mLast5pValue.ToString() + " mW";
+
+						mModule.GetPortDcLevel(port.PortName, out lastv4_2v, true);
+						numeric5vDcLevel.Value = port.DcVoltage;
+					}
+					else if (port.PortName.ToLower() == "12v")
+					{
+						if (lastv4_2v >= 0)
+						{
+							mLast12vValue = lastv4_2v;
+						}
+						if (lastAmpsv4_2v >= 0)
+						{
+							mLast12iValue = lastAmpsv4_2v;
+						}
+						if (lastPowerv4_2v >= 0)
+						{
+							mLast12pValue = lastPowerv4_2v;
+						}
+
+						tb12vValue.Text = mLast12vValue.ToString() + " mV";
+						tb12iValue.Text = mLast12iValue.ToString() + " mA";
+						tb12pValue.Text = mLast12pValue.ToString() + " mW";
+
+						mModule.GetPortDcLevel(port.PortName, out lastv4_2v, true);
+						numeric12vDcLevel.Value = port.DcVoltage;
+					}
+
+					vCount++;
 				}
-				if (mModule.GetPortCurrentMeasurement(port.PortName, ref lastAmpsv4_2v).Status != CommandResponse_Status.OK)
+
+				if ((mOutputEditor != null) && (mOutputEditor.IsDisposed == false))
 				{
-					lastAmpsv4_2v = -1;
+					mOutputEditor.RedrawGraphics(false);
 				}
-				if (mModule.GetPortTemperatureMeasurement(port.PortName, out lastTempv4_2v).Status != CommandResponse_Status.OK)
-				{
-					lastTempv4_2v = -1;
-				}
-				// Example: 5000 and 2000 give 5 * 2 * 1000 = 10000, rounded by the + 0.5 before
-				// the cast.
-				lastPowerv4_2v = (int)((float)((lastv4_2v / (float)1000) * (lastAmpsv4_2v / (float)1000) * 1000) + 0.5); // Cast to get rid of the decimal places...
-
-				// Matching ignores case. "5v" and "3v3" both feed the second-rail controls. Port
-				// names other than these and "12v" update nothing.
-				if ((port.PortName.ToLower() == "5v") ||
-					(port.PortName.ToLower() == "3v3"))
-				{
-					if (lastv4_2v >= 0)
-					{
-						mLast5vValue = lastv4_2v;
-					}
-					if (lastAmpsv4_2v >= 0)
-					{
-						mLast5iValue = lastAmpsv4_2v;
-					}
-					if (lastPowerv4_2v >= 0)
-					{
-						mLast5pValue = lastPowerv4_2v;
-					}
-
-					tb5vValue.Text = mLast5vValue.ToString() + " mV";
-					tb5iValue.Text = mLast5iValue.ToString() + " mA";
-					tb5pValue.Text = mLast5pValue.ToString() + " mW";
-
-					mModule.GetPortDcLevel(port.PortName, out lastv4_2v, true);
-					numeric5vDcLevel.Value = port.DcVoltage;
-				}
-				else if (port.PortName.ToLower() == "12v")
-				{
-					if (lastv4_2v >= 0)
-					{
-						mLast12vValue = lastv4_2v;
-					}
-					if (lastAmpsv4_2v >= 0)
-					{
-						mLast12iValue = lastAmpsv4_2v;
-					}
-					if (lastPowerv4_2v >= 0)
-					{
-						mLast12pValue = lastPowerv4_2v;
-					}
-
-					tb12vValue.Text = mLast12vValue.ToString() + " mV";
-					tb12iValue.Text = mLast12iValue.ToString() + " mA";
-					tb12pValue.Text = mLast12pValue.ToString() + " mW";
-
-					mModule.GetPortDcLevel(port.PortName, out lastv4_2v, true);
-					numeric12vDcLevel.Value = port.DcVoltage;
-				}
-
-				vCount++;
 			}
-
-			if ((mOutputEditor != null) && (mOutputEditor.IsDisposed == false))
+			finally
 			{
-				mOutputEditor.RedrawGraphics(false);
+				// Cleared in finally, so a failed read does not leave the flag set.
+				mIsSyncing = false;
 			}
-
-			mIsSyncing = false;
 		}
 
 

@@ -541,6 +541,12 @@ namespace TestMonkey {
         }
 
         private void cmdScriptExecute_Click(object sender, EventArgs e) {
+            // One script window is kept; while it is open a click only brings it to the front.
+            if ((mExecuteDialog != null) && (!mExecuteDialog.IsDisposed)) {
+                mExecuteDialog.Show();
+                mExecuteDialog.BringToFront();
+                return;
+            }
             // The script window takes over the buffered log, which is then emptied; later lines go
             // straight to the window while it is open.
             mExecuteDialog = new ScriptExecuter(mModule.Device, this);
@@ -623,7 +629,7 @@ namespace TestMonkey {
             catch {
                 // A failure here is taken to mean the event view has been disposed, so its
                 // reference is dropped and later lines skip it.
-                if (mEventView.IsDisposed) {
+                if (mEventView != null && mEventView.IsDisposed) {
                     mEventView = null;
                 }
             }

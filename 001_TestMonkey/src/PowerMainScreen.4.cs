@@ -884,18 +884,23 @@ namespace TestMonkey
             }
             else if (mCabelChanged)
             {
-                this.Cursor = Cursors.WaitCursor;
-                mIsSyncing = true;
+                try
+                {
+                    this.Cursor = Cursors.WaitCursor;
+                    mIsSyncing = true;
 
 
-                SetControlOptions();
-                if (!SyncAllFromDevice()) ExceptionThrown("Failed to sync with Module");
-                SetControlOptions();
-                UpdateScreenControls();
-                SetControlLabels();
-
-                mIsSyncing = false;
-                this.Cursor = Cursors.Default;
+                    SetControlOptions();
+                    if (!SyncAllFromDevice()) ExceptionThrown("Failed to sync with Module");
+                    SetControlOptions();
+                    UpdateScreenControls();
+                    SetControlLabels();
+                }
+                finally
+                {
+                    mIsSyncing = false;
+                    this.Cursor = Cursors.Default;
+                }
             }
         }
 

@@ -745,8 +745,9 @@ namespace TestMonkey
         //Pull all the settings back from the module
         public Boolean SyncAllFromDevice()
         {
-            // Returns false if the device sync or the screen update fails. The finally block still
-            // clears mIsSyncing, restores the cursor and closes the sync dialog on every path.
+            // Returns false if the device sync or the screen update fails or throws. The finally
+            // block still clears mIsSyncing, restores the cursor and closes the sync dialog on
+            // every path.
             Boolean retBool = true;
             
             try
@@ -767,7 +768,8 @@ namespace TestMonkey
             catch (Exception exc)
             {
                 // An exception here is reported with false as the second argument, where setup
-                // passes true, and the method still returns true.
+                // passes true.
+                retBool = false;
                 ExceptionThrown("Error while syncing data from device", false, exc);
             }
             finally
