@@ -361,8 +361,8 @@ namespace Renmeza.Torridon.Devices {
             return result;
         }
         /// <summary>
-        /// Stops the current scans without waiting, then probes only the given addresses. Trimmed
-        /// duplicate addresses make Dictionary.Add throw.
+        /// Stops the current scans without waiting, then probes only the given addresses. An
+        /// address given twice (after trimming) is probed once.
         /// </summary>
         public int SearchForDeviceAtIpAddress(String[] IpAddresses) {
             int result;
@@ -372,7 +372,7 @@ namespace Renmeza.Torridon.Devices {
 
                 Dictionary<String, IpAddressInfo> addressesToScan = new Dictionary<String, IpAddressInfo>();
                 foreach (String Address in IpAddresses) {
-                    addressesToScan.Add(Address.Trim(), new IpAddressInfo());
+                    addressesToScan[Address.Trim()] = new IpAddressInfo();
                 }
                 StartEthernetScan(addressesToScan);
                 mCheckFoundDevicesTimer.Enabled = true;
@@ -2203,12 +2203,13 @@ namespace Renmeza.Torridon.Devices {
 
             bool verified;
             try {
-                Ping sender = new Ping();
                 PingReply reply;
-                // Pings one at a time, because the parallel Ethernet scan would otherwise send
-                // them all at once.
-                lock(mPingLock){
-                    reply = sender.Send(ip);
+                using (Ping sender = new Ping()) {
+                    // Pings one at a time, because the parallel Ethernet scan would otherwise send
+                    // them all at once.
+                    lock(mPingLock){
+                        reply = sender.Send(ip);
+                    }
                 }
                 if (reply.Status == IPStatus.Success) {
                     verified = true;
@@ -2898,9 +2899,6 @@ namespace Renmeza.Torridon.Devices {
         public void UdpPacketRecieved(IAsyncResult ar) {
             // Counted so that ScanJustCompleted waits until callbacks in progress have finished.
             Interlocked.Increment(ref mUdpPacketsBeingProcessed);
-            // Any callback, even one after cancellation, marks broadcasts as working. Later scans
-            // then skip direct probes of addresses that answered over UDP.
-            mUdpBroadcastWorking = true;
             try {
                 if ( !mUdpScanInProgress ) //Cancelled
                 {
@@ -2909,6 +2907,9 @@ namespace Renmeza.Torridon.Devices {
                 UdpState Udp = (UdpState)ar.AsyncState;
                 Byte[] RecieveContent = null;
                 RecieveContent = Udp.UdpClient.EndReceive(ar, ref Udp.EP);
+                // Only a packet received marks broadcasts as working. Later scans then skip direct
+                // probes of addresses that answered over UDP.
+                mUdpBroadcastWorking = true;
                 // Re-armed before parsing so the next packet can be received while this one is
                 // identified.
                 Udp.UdpClient.BeginReceive(new AsyncCallback(UdpPacketRecieved), Udp);
