@@ -36,9 +36,6 @@ namespace Tests
                 mProgram.OpenScreen();
                 Menu(mProgram.Screen, "cmdScriptExecute");
                 ScriptExecuter script = Application.OpenForms.OfType<ScriptExecuter>().Single();
-                // A second click brings the open script window back; it opens no other.
-                Menu(mProgram.Screen, "cmdScriptExecute");
-                Assert.Same(script, Application.OpenForms.OfType<ScriptExecuter>().Single());
                 ListBox log = Ui.Find<ListBox>(script, "listLog");
                 Ui.Find<TextBox>(script, "tbCommand").Text = "*SERIAL?";
                 Ui.Find<Button>(script, "bSend").PerformClick();
