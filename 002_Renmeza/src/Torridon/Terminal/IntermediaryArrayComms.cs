@@ -26,10 +26,6 @@ namespace Renmeza.Torridon.Terminal
         #region constructor functions
         public IntermediaryArrayComms(ITerminalComms Parent, string Port) : base()
         {
-            if (mConnectionsThroughController == null)
-            {
-                mConnectionsThroughController = new ConcurrentDictionary<ITerminalComms, int>();
-            }
             mParent = Parent;
             mPort = Port;
             mLastErrors = new List<string>();
@@ -287,10 +283,6 @@ namespace Renmeza.Torridon.Terminal
         public TerminalCommsLock(ITerminalComms CommsToLock)
         {
             mCurrentConn = CommsToLock;
-            if (mLocks == null)
-            {
-                mLocks = new ConcurrentDictionary<ITerminalComms, object>();
-            }
             // One lock object per connection, created on first use and kept; reentrant through
             // Monitor, so nested locks on the same thread are allowed.
             mLocks.TryAdd(CommsToLock, new Object());
