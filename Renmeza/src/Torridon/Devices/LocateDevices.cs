@@ -1069,47 +1069,47 @@ namespace Renmeza.Torridon.Devices {
                                 result = false;
                             } else {
                                 foreach (string Line in lines) {
-                                    string UntrimmedLine = Line.Trim();
+                                    string TrimmedLine = Line.Trim();
                                     // index is the first ':' on the line. Each "Key:" prefix is
                                     // cut at index+1, so everything after the first colon is the
                                     // value.
-                                    int index = UntrimmedLine.IndexOf(':');
-                                    if (UntrimmedLine.IndexOf("Family")==0) {
-                                        UntrimmedLine = UntrimmedLine.Remove(0, index + 1);
-                                        UntrimmedLine = UntrimmedLine.Trim();
-                                        Device.IdentityInfo.Family = UntrimmedLine;
-                                        if (UntrimmedLine == null || UntrimmedLine == "") {
+                                    int index = TrimmedLine.IndexOf(':');
+                                    if (TrimmedLine.IndexOf("Family")==0) {
+                                        TrimmedLine = TrimmedLine.Remove(0, index + 1);
+                                        TrimmedLine = TrimmedLine.Trim();
+                                        Device.IdentityInfo.Family = TrimmedLine;
+                                        if (TrimmedLine == null || TrimmedLine == "") {
                                             Device.IdentificationErrors.Add("*IDN? Family field is empty");
                                         }
-                                    } else if (UntrimmedLine.IndexOf("Name")==0) {
-                                        UntrimmedLine = UntrimmedLine.Remove(0, index + 1);
-                                        UntrimmedLine = UntrimmedLine.Trim();
-                                        Device.IdentityInfo.Name = UntrimmedLine;
-                                        if (UntrimmedLine == null || UntrimmedLine == "") {
+                                    } else if (TrimmedLine.IndexOf("Name")==0) {
+                                        TrimmedLine = TrimmedLine.Remove(0, index + 1);
+                                        TrimmedLine = TrimmedLine.Trim();
+                                        Device.IdentityInfo.Name = TrimmedLine;
+                                        if (TrimmedLine == null || TrimmedLine == "") {
                                             Device.IdentificationErrors.Add("*IDN? Name field is empty");
-                                        } else if (UntrimmedLine.Contains("Array Controller")) {
+                                        } else if (TrimmedLine.Contains("Array Controller")) {
                                             Device.IsController = true;
                                         }
-                                    } else if (UntrimmedLine.IndexOf("Part#")==0) {
-                                        UntrimmedLine = UntrimmedLine.Remove(0, index + 1);
-                                        UntrimmedLine = UntrimmedLine.Trim();
-                                        Device.IdentityInfo.PartNumber = UntrimmedLine;
-                                        if (UntrimmedLine == null || UntrimmedLine == "") {
+                                    } else if (TrimmedLine.IndexOf("Part#")==0) {
+                                        TrimmedLine = TrimmedLine.Remove(0, index + 1);
+                                        TrimmedLine = TrimmedLine.Trim();
+                                        Device.IdentityInfo.PartNumber = TrimmedLine;
+                                        if (TrimmedLine == null || TrimmedLine == "") {
                                             Device.IdentificationErrors.Add("*IDN? Part# field is empty");
                                         }
-                                    } else if (UntrimmedLine.IndexOf("Processor")==0) {
-                                        UntrimmedLine = UntrimmedLine.Remove(0, index + 1);
-                                        UntrimmedLine = UntrimmedLine.Trim();
-                                        if (UntrimmedLine == null || UntrimmedLine == "") {
+                                    } else if (TrimmedLine.IndexOf("Processor")==0) {
+                                        TrimmedLine = TrimmedLine.Remove(0, index + 1);
+                                        TrimmedLine = TrimmedLine.Trim();
+                                        if (TrimmedLine == null || TrimmedLine == "") {
                                             Device.IdentificationErrors.Add("*IDN? Processor field is empty");
                                         } else {
                                             // The value splits at the first ',' into
                                             // "number,version". With no comma, it is all number
                                             // and the empty version is reported invalid.
-                                            index = UntrimmedLine.IndexOf(',');
-                                            string VersionNumber = index < 0 ? "" : UntrimmedLine.Substring(index + 1);
-                                            UntrimmedLine = index < 0 ? UntrimmedLine : UntrimmedLine.Substring(0, index);
-                                            Device.IdentityInfo.FirmwareNumber = UntrimmedLine;
+                                            index = TrimmedLine.IndexOf(',');
+                                            string VersionNumber = index < 0 ? "" : TrimmedLine.Substring(index + 1);
+                                            TrimmedLine = index < 0 ? TrimmedLine : TrimmedLine.Substring(0, index);
+                                            Device.IdentityInfo.FirmwareNumber = TrimmedLine;
                                             try {
                                                 // Versions are parsed with the "en" culture so that
                                                 // "1.10" reads as 1.10 whatever the machine's
@@ -1118,79 +1118,79 @@ namespace Renmeza.Torridon.Devices {
                                             } catch {
                                                 Device.IdentificationErrors.Add("*IDN? Processor field had invalid Version Number: " + VersionNumber);
                                             }
-                                            if (UntrimmedLine == null || UntrimmedLine == "") {
+                                            if (TrimmedLine == null || TrimmedLine == "") {
                                                 Device.IdentificationErrors.Add("*IDN? Processor field has an empty Processor Number");
                                             }
                                         }
-                                    } else if (UntrimmedLine.IndexOf("Bootloader")==0) {
-                                        UntrimmedLine = UntrimmedLine.Remove(0, index + 1);
-                                        UntrimmedLine = UntrimmedLine.Trim();
-                                        index = UntrimmedLine.IndexOf(',');
-                                        if (UntrimmedLine == null || UntrimmedLine == "") {
+                                    } else if (TrimmedLine.IndexOf("Bootloader")==0) {
+                                        TrimmedLine = TrimmedLine.Remove(0, index + 1);
+                                        TrimmedLine = TrimmedLine.Trim();
+                                        index = TrimmedLine.IndexOf(',');
+                                        if (TrimmedLine == null || TrimmedLine == "") {
                                             Device.IdentificationErrors.Add("*IDN? Bootloader field is empty");
-                                        } else if (UntrimmedLine == "NOT PRESENT") {
+                                        } else if (TrimmedLine == "NOT PRESENT") {
                                             Device.IdentityInfo.BootloaderNumber = null;
                                         } else {
-                                            string VersionNumber = UntrimmedLine.Substring(index + 1);
-                                            UntrimmedLine = UntrimmedLine.Substring(0, index);
-                                            Device.IdentityInfo.BootloaderNumber = UntrimmedLine;
+                                            string VersionNumber = TrimmedLine.Substring(index + 1);
+                                            TrimmedLine = TrimmedLine.Substring(0, index);
+                                            Device.IdentityInfo.BootloaderNumber = TrimmedLine;
                                             try {
                                                 Device.IdentityInfo.BootloaderVer = Convert.ToDecimal(VersionNumber, System.Globalization.CultureInfo.GetCultureInfo("en"));
                                             } catch {
                                                 Device.IdentificationErrors.Add("*IDN? Bootloader field had invalid Version Number: " + VersionNumber);
                                             }
-                                            if (UntrimmedLine == null || UntrimmedLine == "") {
+                                            if (TrimmedLine == null || TrimmedLine == "") {
                                                 Device.IdentificationErrors.Add("*IDN? Bootloader field has an empty Bootloader Number");
                                             }
                                         }
-                                    } else if (UntrimmedLine.IndexOf("Image")==0) {
-                                        UntrimmedLine = UntrimmedLine.Remove(0, index + 1);
-                                        UntrimmedLine = UntrimmedLine.Trim();
-                                        if (UntrimmedLine == null || UntrimmedLine == "") {
+                                    } else if (TrimmedLine.IndexOf("Image")==0) {
+                                        TrimmedLine = TrimmedLine.Remove(0, index + 1);
+                                        TrimmedLine = TrimmedLine.Trim();
+                                        if (TrimmedLine == null || TrimmedLine == "") {
                                             Device.IdentificationErrors.Add("*IDN? Image field is empty");
                                         } else {
-                                            index = UntrimmedLine.IndexOf(',');
+                                            index = TrimmedLine.IndexOf(',');
                                             try {
-                                                string VersionNumber = UntrimmedLine.Substring(index + 1);
-                                                UntrimmedLine = UntrimmedLine.Substring(0, index);
-                                                Device.IdentityInfo.ImageFirmwareNumber = UntrimmedLine;
+                                                string VersionNumber = TrimmedLine.Substring(index + 1);
+                                                TrimmedLine = TrimmedLine.Substring(0, index);
+                                                Device.IdentityInfo.ImageFirmwareNumber = TrimmedLine;
                                                 try {
                                                     Device.IdentityInfo.ImageFirmwareVer = Convert.ToDecimal(VersionNumber, System.Globalization.CultureInfo.GetCultureInfo("en"));
                                                 } catch {
                                                     Device.IdentificationErrors.Add("*IDN? Image field had invalid Version Number: " + VersionNumber);
                                                 }
-                                                if (UntrimmedLine == null || UntrimmedLine == "") {
+                                                if (TrimmedLine == null || TrimmedLine == "") {
                                                     Device.IdentificationErrors.Add("*IDN? Image field has empty Image Firmware Number");
                                                 }
                                             } catch {
                                                 Device.IdentityInfo.ImageFirmwareVer = -1;
                                             }
                                         }
-                                    } else if (UntrimmedLine.IndexOf("Serial#")==0) {
-                                        UntrimmedLine = UntrimmedLine.Remove(0, index + 1);
-                                        UntrimmedLine = UntrimmedLine.Trim();
-                                        Device.IdentityInfo.IDNSerialNumber = UntrimmedLine;
-                                        if (UntrimmedLine == null || UntrimmedLine == "") {
+                                    } else if (TrimmedLine.IndexOf("Serial#")==0) {
+                                        TrimmedLine = TrimmedLine.Remove(0, index + 1);
+                                        TrimmedLine = TrimmedLine.Trim();
+                                        Device.IdentityInfo.IDNSerialNumber = TrimmedLine;
+                                        if (TrimmedLine == null || TrimmedLine == "") {
                                             Device.IdentificationErrors.Add("*IDN? Serial# field is empty");
-                                        } else if (UntrimmedLine.Length > 16) {
+                                        } else if (TrimmedLine.Length > 16) {
                                             Device.IdentificationErrors.Add("*IDN? Serial# field is corrupted");
                                         }
-                                    } else if (UntrimmedLine.IndexOf("[BootLoad]")==0) {
+                                    } else if (TrimmedLine.IndexOf("[BootLoad]")==0) {
                                         Device.IdentityInfo.BootLoaderWasRequested = true;
-                                    } else if (UntrimmedLine.IndexOf("FPGA")==0) {
+                                    } else if (TrimmedLine.IndexOf("FPGA")==0) {
                                         Device.IdentityInfo.FpgaNumbers.Clear();
-                                        UntrimmedLine = UntrimmedLine.Remove(0, index + 1);
-                                        UntrimmedLine = UntrimmedLine.Trim();
-                                        if (UntrimmedLine == null || UntrimmedLine == "") {
+                                        TrimmedLine = TrimmedLine.Remove(0, index + 1);
+                                        TrimmedLine = TrimmedLine.Trim();
+                                        if (TrimmedLine == null || TrimmedLine == "") {
                                             Device.IdentificationErrors.Add("*IDN? FPGA field is empty");
                                         } else {
-                                            index = UntrimmedLine.IndexOf(',');
+                                            index = TrimmedLine.IndexOf(',');
                                             FpgaIdentity FPGA;
                                             if (index != -1) {
-                                                string VersionNumber = UntrimmedLine.Substring(index + 1);
-                                                UntrimmedLine = UntrimmedLine.Substring(0, index);
+                                                string VersionNumber = TrimmedLine.Substring(index + 1);
+                                                TrimmedLine = TrimmedLine.Substring(0, index);
                                                 FPGA = new FpgaIdentity();
-                                                FPGA.FpgaNumber = UntrimmedLine;
+                                                FPGA.FpgaNumber = TrimmedLine;
                                                 try {
                                                     FPGA.FpgaVersion = new FpgaVersionNumber(VersionNumber);
                                                 } catch {
@@ -1201,18 +1201,18 @@ namespace Renmeza.Torridon.Devices {
                                                 FPGA = new FpgaIdentity();
                                                 FPGA.FpgaNumber = null;
                                                 try {
-                                                    FPGA.FpgaVersion = new FpgaVersionNumber(UntrimmedLine);
+                                                    FPGA.FpgaVersion = new FpgaVersionNumber(TrimmedLine);
                                                 } catch {
                                                     FPGA.FpgaVersion = new FpgaVersionNumber("0.0");
                                                 }
                                                 Device.IdentityInfo.FpgaNumbers.Add(FPGA);
                                             }
                                         }
-                                    } else if (UntrimmedLine.IndexOf("Enclosure#")==0) {
-                                        UntrimmedLine = UntrimmedLine.Remove(0, index + 1);
-                                        UntrimmedLine = UntrimmedLine.Trim();
-                                        Device.IdentityInfo.CalculateEnclosureSerialNumberAndPosition(UntrimmedLine);
-                                        if (UntrimmedLine == null || UntrimmedLine == "") {
+                                    } else if (TrimmedLine.IndexOf("Enclosure#")==0) {
+                                        TrimmedLine = TrimmedLine.Remove(0, index + 1);
+                                        TrimmedLine = TrimmedLine.Trim();
+                                        Device.IdentityInfo.CalculateEnclosureSerialNumberAndPosition(TrimmedLine);
+                                        if (TrimmedLine == null || TrimmedLine == "") {
                                             Device.IdentificationErrors.Add("*IDN? Enclosure# field is empty");
                                         }
                                     }
@@ -1225,8 +1225,7 @@ namespace Renmeza.Torridon.Devices {
                             }
                         } else {
                             Device.IdentificationErrors.Add("*IDN? command failed to execute over " + Device.ConnectionType.ToString());
-                            // Returns early, but the finally block still closes the connection and
-                            // restores previousIdentity.
+                            // Returns early, but the finally block still closes the connection.
                             return false;  //Connected to something that can't even identify itself - give user the choice
                         }
 
@@ -1340,13 +1339,13 @@ namespace Renmeza.Torridon.Devices {
                         }
                         switch (Device.UsbConnectionType) {
                             case Usb_ConnectionType.DirectWinUsb:
-                                bool FrequentCommandsSucceeded = false;
+                                bool UsbModeLocked = false;
                                 if (mSupportsStreamMode) {
-                                    FrequentCommandsSucceeded = Device.UsbComms.TorridonBin_LockUsbMode_Stream();
+                                    UsbModeLocked = Device.UsbComms.TorridonBin_LockUsbMode_Stream();
                                 } else {
-                                    FrequentCommandsSucceeded = Device.UsbComms.commonIO.TorridonBin_LockUsbMode();
+                                    UsbModeLocked = Device.UsbComms.commonIO.TorridonBin_LockUsbMode();
                                 }
-                                if (FrequentCommandsSucceeded) {
+                                if (UsbModeLocked) {
                                     // Records that the USB mode lock was taken, so the finally
                                     // block unlocks it before closing. Paths that never took it
                                     // must not call unlock.
@@ -1416,8 +1415,7 @@ namespace Renmeza.Torridon.Devices {
                                 string IdentityString;
                                 IdentifyTorridonBin87J50Boot(Device.UsbComms, out IdentityString);
                                 Device.IdentityInfo = new DeviceIdentity();
-                                if (ParseStandardUsbBootIdn(IdentityString, Device)) {
-                                } else {
+                                if (!ParseStandardUsbBootIdn(IdentityString, Device)) {
                                     result = false;
                                 }
                                 break;
@@ -1528,67 +1526,67 @@ namespace Renmeza.Torridon.Devices {
                 LocatedDevice.DeviceTarget.DeviceComms = EnumeratedDeviceTarget.CommsType.None;
                 LocatedDevice.IdentityInfo = new DeviceIdentity();
 
-                foreach (UdpLine Info2 in ExtractedLines) {
-                    switch (Info2.Key) {
+                foreach (UdpLine Line in ExtractedLines) {
+                    switch (Line.Key) {
                         case 0x02:
-                            LocatedDevice.ConnectionSignature.MacAddress = Info2.Value.ToLower();
+                            LocatedDevice.ConnectionSignature.MacAddress = Line.Value.ToLower();
                             break;
                         case 0x04:
-                            LocatedDevice.IdentityInfo.NetBios = Info2.Value;
+                            LocatedDevice.IdentityInfo.NetBios = Line.Value;
                             break;
                         case 0x80:
-                            if (Info2.Value == null || Info2.Value == "") {
+                            if (Line.Value == null || Line.Value == "") {
                                 LocatedDevice.IdentificationErrors.Add("UDP FW field is empty");
                             } else {
-                                index = Info2.Value.IndexOf(',');
+                                index = Line.Value.IndexOf(',');
                                 if (index > -1) {
-                                    String FwNumber1 = Info2.Value.Substring(0, index);
-                                    String FwNumber2 = Info2.Value.Substring(index + 1);
+                                    String FwNumber = Line.Value.Substring(0, index);
+                                    String FwVersionText = Line.Value.Substring(index + 1);
                                     try {
-                                        decimal FwNumber = Convert.ToDecimal(FwNumber2, System.Globalization.CultureInfo.GetCultureInfo("en"));
-                                        LocatedDevice.IdentityInfo.FirmwareNumber = FwNumber1;
-                                        LocatedDevice.IdentityInfo.FirmwareVer = FwNumber;
+                                        decimal FwVersion = Convert.ToDecimal(FwVersionText, System.Globalization.CultureInfo.GetCultureInfo("en"));
+                                        LocatedDevice.IdentityInfo.FirmwareNumber = FwNumber;
+                                        LocatedDevice.IdentityInfo.FirmwareVer = FwVersion;
                                     } catch {
-                                        LocatedDevice.IdentificationErrors.Add("UDP FW field had invalid Version Number: " + FwNumber2);
+                                        LocatedDevice.IdentificationErrors.Add("UDP FW field had invalid Version Number: " + FwVersionText);
                                     }
-                                    if (FwNumber1 == null || FwNumber1 == "") {
+                                    if (FwNumber == null || FwNumber == "") {
                                         LocatedDevice.IdentificationErrors.Add("UDP FW field has empty FW Number");
                                     }
                                 }
                             }
                             break;
                         case 0x81:
-                            if (Info2.Value == null || Info2.Value == "") {
+                            if (Line.Value == null || Line.Value == "") {
                                 LocatedDevice.IdentificationErrors.Add("UDP Bootloader field is empty");
-                            } else if (Info2.Value == "NOT PRESENT") {
+                            } else if (Line.Value == "NOT PRESENT") {
                                 LocatedDevice.IdentityInfo.BootloaderNumber = null;
                             } else {
-                                index = Info2.Value.IndexOf(',');
+                                index = Line.Value.IndexOf(',');
                                 if (index > -1) {
-                                    String BootNumber1 = Info2.Value.Substring(0, index);
-                                    String BootNumber2 = Info2.Value.Substring(index + 1);
+                                    String BootNumber = Line.Value.Substring(0, index);
+                                    String BootVersionText = Line.Value.Substring(index + 1);
                                     try {
-                                        decimal BootNumber = Convert.ToDecimal(BootNumber2, System.Globalization.CultureInfo.GetCultureInfo("en"));
-                                        LocatedDevice.IdentityInfo.BootloaderNumber = BootNumber1;
-                                        LocatedDevice.IdentityInfo.BootloaderVer = BootNumber;
+                                        decimal BootVersion = Convert.ToDecimal(BootVersionText, System.Globalization.CultureInfo.GetCultureInfo("en"));
+                                        LocatedDevice.IdentityInfo.BootloaderNumber = BootNumber;
+                                        LocatedDevice.IdentityInfo.BootloaderVer = BootVersion;
                                     } catch {
-                                        LocatedDevice.IdentificationErrors.Add("UDP Bootloader field had invalid Version Number: " + BootNumber2);
+                                        LocatedDevice.IdentificationErrors.Add("UDP Bootloader field had invalid Version Number: " + BootVersionText);
                                     }
-                                    if (BootNumber1 == null || BootNumber1 == "") {
+                                    if (BootNumber == null || BootNumber == "") {
                                         LocatedDevice.IdentificationErrors.Add("UDP Bootloader field has empty Bootloader Number");
                                     }
                                 }
                             }
                             break;
                         case 0x82:
-                            if (Info2.Value == null || Info2.Value == "") {
+                            if (Line.Value == null || Line.Value == "") {
                                 LocatedDevice.IdentificationErrors.Add("UDP FPGA field is empty");
                             } else {
-                                index = Info2.Value.IndexOf(',');
+                                index = Line.Value.IndexOf(',');
                                 FpgaIdentity FPGA = new FpgaIdentity();
                                 if (index > -1) {
-                                    String FPGANumber = Info2.Value.Substring(0, index);
-                                    String FPGAVer = Info2.Value.Substring(index + 1);
+                                    String FPGANumber = Line.Value.Substring(0, index);
+                                    String FPGAVer = Line.Value.Substring(index + 1);
                                     FpgaVersionNumber FPGAVersion;
                                     try {
                                         FPGAVersion = new FpgaVersionNumber(FPGAVer);
@@ -1600,7 +1598,7 @@ namespace Renmeza.Torridon.Devices {
                                 } else {
                                     FPGA.FpgaNumber = null;
                                     try {
-                                        FPGA.FpgaVersion = new FpgaVersionNumber(Info2.Value);
+                                        FPGA.FpgaVersion = new FpgaVersionNumber(Line.Value);
                                     } catch {
                                         FPGA.FpgaVersion = new FpgaVersionNumber("0.0");
                                     }
@@ -1609,10 +1607,10 @@ namespace Renmeza.Torridon.Devices {
                             }
                             break;
                         case 0x83:
-                            LocatedDevice.IdentityInfo.SerialNumber = Info2.Value;
-                            if (Info2.Value == null || Info2.Value == "") {
+                            LocatedDevice.IdentityInfo.SerialNumber = Line.Value;
+                            if (Line.Value == null || Line.Value == "") {
                                 LocatedDevice.IdentificationErrors.Add("UDP Serial Number field is empty");
-                            } else if (Info2.Value.Length > 16) {
+                            } else if (Line.Value.Length > 16) {
                                 LocatedDevice.IdentificationErrors.Add("UDP Serial Number field is corrupted");
                             }
                             break;
@@ -1633,34 +1631,34 @@ namespace Renmeza.Torridon.Devices {
                             TCPTarget.DeviceComms = EnumeratedDeviceTarget.CommsType.Tcp;
                             TCPTarget.EthernetPath = IpAddress;
                             TCPTarget.DevicePath = IpAddress;
-                            TCPTarget.TcpPort = Info2.Value;
+                            TCPTarget.TcpPort = Line.Value;
                             TCPTarget.LastScanDetected = mEthernetScanCounter;
                             LocatedDevice.AddFormOfCommunication( TCPTarget );
                             Info.Connections.Add(EnumeratedDeviceTarget.CommsType.Tcp);
                             break;
                         case 0x86:
-                            LocatedDevice.IdentityInfo.EnclosureSerialNumber = Info2.Value;
-                            if (Info2.Value == null || Info2.Value == "") {
+                            LocatedDevice.IdentityInfo.EnclosureSerialNumber = Line.Value;
+                            if (Line.Value == null || Line.Value == "") {
                                 LocatedDevice.IdentificationErrors.Add("UDP Enclosure Serial Number field is empty");
                             }
                             break;
                         case 0x87:
-                            LocatedDevice.IdentityInfo.EnclosurePosition = Info2.Value;
-                            if (Info2.Value == null || Info2.Value == "") {
+                            LocatedDevice.IdentityInfo.EnclosurePosition = Line.Value;
+                            if (Line.Value == null || Line.Value == "") {
                                 LocatedDevice.IdentificationErrors.Add("UDP Enclosure Position field is empty");
                             }
                             break;
                         case 0x88:
-                            LocatedDevice.IdentityInfo.Alias = Info2.Value;
-                            if (Info2.Value == null || Info2.Value == "") {
+                            LocatedDevice.IdentityInfo.Alias = Line.Value;
+                            if (Line.Value == null || Line.Value == "") {
                                 LocatedDevice.IdentificationErrors.Add("UDP Alias field is empty");
                             }
                             break;
                         case 0x89:
-                            LocatedDevice.IdentityInfo.Name = Info2.Value;
-                            if (Info2.Value == null || Info2.Value == "") {
+                            LocatedDevice.IdentityInfo.Name = Line.Value;
+                            if (Line.Value == null || Line.Value == "") {
                                 LocatedDevice.IdentificationErrors.Add("UDP Name field is empty");
-                            } else if (Info2.Value.Contains("Array Controller")) {
+                            } else if (Line.Value.Contains("Array Controller")) {
                                 LocatedDevice.IsController = true;
                             }
                             break;
@@ -1669,7 +1667,7 @@ namespace Renmeza.Torridon.Devices {
                             TelnetTarget.DeviceComms = EnumeratedDeviceTarget.CommsType.Telnet;
                             TelnetTarget.EthernetPath = IpAddress;
                             TelnetTarget.DevicePath = IpAddress;
-                            TelnetTarget.TelnetPort = Info2.Value;
+                            TelnetTarget.TelnetPort = Line.Value;
                             TelnetTarget.LastScanDetected = mEthernetScanCounter;
                             LocatedDevice.AddFormOfCommunication( TelnetTarget );
                             Info.Connections.Add(EnumeratedDeviceTarget.CommsType.Telnet);
@@ -1689,10 +1687,10 @@ namespace Renmeza.Torridon.Devices {
         }
         private bool IdentifyTorridonBin87J50Boot(WinUsbDevice Device, out string IdentityStr) {
             byte[] outBuffer = new byte[Device.MaxOutPacketSize];
-            byte[] InvalidInboundBuffer = null;
+            byte[] InboundBuffer = null;
             bool Result = false;
             byte[] inBuffer = new byte[Device.MaxInPacketSize];
-            bool valid = false;
+            bool unprogrammed = false;
             IdentityStr = null;
 
             outBuffer[0] = 0x01;
@@ -1701,12 +1699,12 @@ namespace Renmeza.Torridon.Devices {
             outBuffer[3] = 0x00;
             outBuffer[4] = 0x00;
             try {
-                Result = Device.SendCommand(outBuffer, out InvalidInboundBuffer);
+                Result = Device.SendCommand(outBuffer, out InboundBuffer);
                 if (Result) {
                     // The first 3 response bytes are skipped. 0xFF bytes are turned into NULs so
                     // the Trim below strips unprogrammed flash.
-                    byte[] idBytes = new byte[InvalidInboundBuffer.Length - 3];
-                    Array.Copy(InvalidInboundBuffer, 3, idBytes, 0, InvalidInboundBuffer.Length - 3);
+                    byte[] idBytes = new byte[InboundBuffer.Length - 3];
+                    Array.Copy(InboundBuffer, 3, idBytes, 0, InboundBuffer.Length - 3);
                     for (int i = 0; i < idBytes.Length; i++) {
                         if (idBytes[i] == 0xff) {
                             idBytes[i] = 0x00;
@@ -1714,7 +1712,7 @@ namespace Renmeza.Torridon.Devices {
                     }
                     IdentityStr = System.Text.Encoding.ASCII.GetString(idBytes);
                     IdentityStr = IdentityStr.Trim(new char[] { ' ', '\0' });
-                    if (IdentityStr.Length == 0 | valid) {  //Invalid buffer - device not fully programmed
+                    if (IdentityStr.Length == 0 | unprogrammed) {  //Invalid buffer - device not fully programmed
                         IdentityStr = "NOT_PRESENT     NOT_PRESENT                     ";
                     }
                     Result = true;
@@ -1727,9 +1725,9 @@ namespace Renmeza.Torridon.Devices {
         }
         private bool IdentifyTorridonBin4550Boot(WinUsbDevice Device, out string IdentityStr, out decimal BootVersion) {
             byte[] outBuffer = new byte[Device.MaxOutPacketSize];
-            byte[] InvalidInboundBuffer = null;
+            byte[] InboundBuffer = null;
             byte[] inBuffer = new byte[Device.MaxInPacketSize];
-            bool valid = false;
+            bool unprogrammed = false;
             bool Result = false;
             int count = 0;
             IdentityStr = null;
@@ -1741,22 +1739,22 @@ namespace Renmeza.Torridon.Devices {
             outBuffer[3] = 0x00;
             outBuffer[4] = 0x00;
             try {
-                Result = Device.SendCommand(outBuffer, out InvalidInboundBuffer);
+                Result = Device.SendCommand(outBuffer, out InboundBuffer);
                 // Copies the response from offset 5 into inBuffer. A response longer than
                 // MaxInPacketSize+5 would overrun inBuffer and throw.
-                for(int i=5; i<InvalidInboundBuffer.Length; i++) {
-                    inBuffer[count++] = InvalidInboundBuffer[i];
+                for(int i=5; i<InboundBuffer.Length; i++) {
+                    inBuffer[count++] = InboundBuffer[i];
                 }
                 if (Result) {
                     foreach ( byte b in inBuffer ) {
                         if (b == 0xff) {
-                            valid = true;
+                            unprogrammed = true;
                             break;
                         }
                     }
                     IdentityStr = System.Text.Encoding.ASCII.GetString(inBuffer);
                     IdentityStr = IdentityStr.Trim(new char[] { ' ', '\0' });
-                    if (IdentityStr.Length == 0 | valid) {  //Invalid buffer - device not fully programmed
+                    if (IdentityStr.Length == 0 | unprogrammed) {  //Invalid buffer - device not fully programmed
                         IdentityStr = "                                                ";
                     }
                     Result = true;
@@ -1767,12 +1765,12 @@ namespace Renmeza.Torridon.Devices {
                 outBuffer[2] = 0x00;
                 outBuffer[3] = 0x00;
                 outBuffer[4] = 0x00;
-                Result = Device.SendCommand(outBuffer, out InvalidInboundBuffer);
+                Result = Device.SendCommand(outBuffer, out InboundBuffer);
                 if (Result) {
                     // The boot version is built as byte[3] + byte[2]/10. For example, byte[3]=2
                     // and byte[2]=5 gives 2.5.
-                    BootVersion += (int)InvalidInboundBuffer[3];
-                    BootVersion += ((decimal)InvalidInboundBuffer[2] / 10.0M);
+                    BootVersion += (int)InboundBuffer[3];
+                    BootVersion += ((decimal)InboundBuffer[2] / 10.0M);
                 }
             } catch {
                 Result = false;
@@ -1798,7 +1796,7 @@ namespace Renmeza.Torridon.Devices {
                 if (pos == -1) {
                     return false;
                 }
-                toks[2] = IdentityStr.Substring(pos + 1);
+                toks[KEY_VALUES] = IdentityStr.Substring(pos + 1);
                 String[] nameAndPartNo = IdentityStr.Substring(0, pos).Split(',');
                 // The part number is the second comma field when there are two, or the only field
                 // when there is one. Three or more fields are rejected.
@@ -1987,8 +1985,7 @@ namespace Renmeza.Torridon.Devices {
         /// </summary>
         private void DeviceDiscovered(AttachedDevice Device) {
             lock (mAttachedDevicesLock){
-                AttachedDevice Original = null;
-                Original =  DeviceWithMatchingConnection(Device);  //Try to find the original device by the same Connection Signature
+                AttachedDevice Original = DeviceWithMatchingConnection(Device);  //Try to find the original device by the same Connection Signature
                 if (Original == null) {
                     Original = DeviceWithIdentity(Device.IdentityInfo);
                     // A sub-device and a directly connected device with the same identity are kept
@@ -2817,10 +2814,7 @@ namespace Renmeza.Torridon.Devices {
                     case EnumeratedDeviceTarget.CommsType.ArrayController:
                         //Controllers/hubs aren't searched for continuously - we know what they are connected to, so we only need to act if we knew about a specific type of sub module but it is no longer present
                         //No need to remove the connection type in this case as children are removed instead - the parent controller will be redetected if it becomes available
-                        AttachedDevice PArrayDevice = Device.ParentDevice;
-
-                        Int32 num = PArrayDevice.NumberOfSubDevices;
-                        PArrayDevice.NumberOfSubDevices = num - 1;
+                        Device.ParentDevice.NumberOfSubDevices--;
                         DeviceStillExists = true;  //Connection has been removed
                         break;
                     default:
@@ -2905,8 +2899,7 @@ namespace Renmeza.Torridon.Devices {
                     return;
                 }
                 UdpState Udp = (UdpState)ar.AsyncState;
-                Byte[] RecieveContent = null;
-                RecieveContent = Udp.UdpClient.EndReceive(ar, ref Udp.EP);
+                Byte[] RecieveContent = Udp.UdpClient.EndReceive(ar, ref Udp.EP);
                 // Only a packet received marks broadcasts as working. Later scans then skip direct
                 // probes of addresses that answered over UDP.
                 mUdpBroadcastWorking = true;
