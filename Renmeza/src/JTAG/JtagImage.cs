@@ -101,9 +101,9 @@ namespace Renmeza.JTAG
             {
                 sToRead = new StreamReader(Path);
                 string line = sToRead.ReadLine();
-                string main = sToRead.ReadLine();
+                string products = sToRead.ReadLine();
                 string options = sToRead.ReadLine();
-                info = FWHeaderInfo.ParseRenmezaFWHeader(line, main, options);
+                info = FWHeaderInfo.ParseRenmezaFWHeader(line, products, options);
             }
             catch
             {
@@ -140,7 +140,7 @@ namespace Renmeza.JTAG
                 ImageOffset += Reader.ReadLine().Length + 2;
                 ImageOffset += Reader.ReadLine().Length + 2;
 
-                //Get the razor lengths form the next two lines
+                //Get the algo and data lengths from the next two lines
                 Reader.BaseStream.Position = 0;
                 string sLine = Reader.ReadLine();
                 // Uses invariant-style "en" parsing, so digit grouping or a culture with different
@@ -219,26 +219,26 @@ namespace Renmeza.JTAG
                 //Write header lines
                 string zLine;
                 if (Header1 == null) zLine = "1,1.00,2.5" + "\" HS Drive Card" + "\r\n"; else zLine = Header1;
-                byte[] b1 = Encoding.ASCII.GetBytes(zLine);
-                bwOut.Write(b1, 0, b1.Length);
+                byte[] lineBytes = Encoding.ASCII.GetBytes(zLine);
+                bwOut.Write(lineBytes, 0, lineBytes.Length);
 
                 if (Header2 == null) zLine = "QTL1177" + "\r\n"; else zLine = Header2;
-                b1 = Encoding.ASCII.GetBytes(zLine);
-                bwOut.Write(b1, 0, b1.Length);
+                lineBytes = Encoding.ASCII.GetBytes(zLine);
+                bwOut.Write(lineBytes, 0, lineBytes.Length);
 
                 // The third line always marks the payload as inverted, and the bytes below are
                 // always inverted to match, so the file is read back with CryptCode true.
                 zLine = "Target" + "=" + "FPGA" + "," + "CryptCode" + "=" + "true" + "\r\n";
-                b1 = Encoding.ASCII.GetBytes(zLine);
-                bwOut.Write(b1, 0, b1.Length);
+                lineBytes = Encoding.ASCII.GetBytes(zLine);
+                bwOut.Write(lineBytes, 0, lineBytes.Length);
 
-                //Write razor lengths
+                //Write algo and data lengths
                 zLine = fileSizeA.ToString() + "\r\n";
-                b1 = Encoding.ASCII.GetBytes(zLine);
-                bwOut.Write(b1, 0, b1.Length);
+                lineBytes = Encoding.ASCII.GetBytes(zLine);
+                bwOut.Write(lineBytes, 0, lineBytes.Length);
                 zLine = fileSizeD.ToString() + "\r\n";
-                b1 = Encoding.ASCII.GetBytes(zLine);
-                bwOut.Write(b1, 0, b1.Length);
+                lineBytes = Encoding.ASCII.GetBytes(zLine);
+                bwOut.Write(lineBytes, 0, lineBytes.Length);
 
                 //Write crypted algo
                 byte[] rData = new byte[(int)fileSizeA];
@@ -274,5 +274,5 @@ namespace Renmeza.JTAG
             return Return;
         }//CreateQFW
 
-    }//FpgaFWImage
+    }//QfwFpgaReader
 }//namespace

@@ -67,7 +67,7 @@ namespace Renmeza.JTAG
                 if (DevIo.TorridonBin_LockUsbMode() == false) throw new Exception("Failed to lock device in USB mode");
                 // The device needs both image sizes before it starts asking for chunks; the data
                 // size is passed as an int.
-                if (DevIo.TorridonBin_UpdateFPGA(Image.AlgoSize, (int)Image.DataSize) == true)
+                if (DevIo.TorridonBin_UpdateFPGA(Image.AlgoSize, Image.DataSize) == true)
                 {
                     // Ends on the device's exit request, a user abort, or the timeout budget,
                     // whichever happens first.
@@ -83,7 +83,7 @@ namespace Renmeza.JTAG
                             JtagReturnStatus ResponseCode = RespondToRequest(DevIo, Image, Response, out GotReq, out GotAddr, out GotSize);
                             // Complete (0) and any negative status both stop the loop; Continue
                             // (1) keeps serving requests.
-                            if (ResponseCode == 0)
+                            if (ResponseCode == JtagReturnStatus.Complete)
                             {
                                 Done = true;
                                 Status = JtagReturnStatus.Complete;
@@ -160,7 +160,7 @@ namespace Renmeza.JTAG
             if (DevIo.TorridonBin_LockUsbMode() == false) throw new Exception("Failed to lock device in USB mode");
             // Unlike the ProgressUpdateInfo overload, a failure here and the lock failure above
             // throw to the caller instead of returning a status.
-            if (DevIo.TorridonBin_UpdateFPGA(Image.AlgoSize, (int)Image.DataSize) == false)
+            if (DevIo.TorridonBin_UpdateFPGA(Image.AlgoSize, Image.DataSize) == false)
                 throw new Exception("Failed to put device into FPGA update mode");
 
             //Loop on device requests (DEV_ALGO, DEV_DATA)
@@ -181,7 +181,7 @@ namespace Renmeza.JTAG
 
                     //Respond to the detail of the request
                     JtagReturnStatus ResponseCode = RespondToRequest(DevIo, Image, Response, out GotReq, out GotAddr, out GotSize);
-                    if (ResponseCode == 0)
+                    if (ResponseCode == JtagReturnStatus.Complete)
                     {
                         Done = true;
                         Status = JtagReturnStatus.Complete;
@@ -301,11 +301,11 @@ namespace Renmeza.JTAG
             try
             {
                 //Parse the fields of the request
-                byte Status = Request[4];
+                byte Status = Request[BinaryPacket.StatusIndex];
                 // Request layout: byte 4 is the status, byte 5 the request code, bytes 6-9 the
                 // address and 10-13 the size, both in the host's byte order as read by
                 // BitConverter.
-                CmdDevRequests GotRequest = (CmdDevRequests)Request[5];
+                CmdDevRequests GotRequest = (CmdDevRequests)Request[BinaryPacket.DataIndex];
                 Array.ConstrainedCopy(Request, 6, parser, 0, 4);
                 int GotReqAddr = BitConverter.ToInt32(parser, 0);
                 Array.Copy(Request, 10, parser, 0, 4);

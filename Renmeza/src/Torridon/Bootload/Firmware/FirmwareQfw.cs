@@ -118,23 +118,23 @@ namespace Renmeza.Torridon.Bootload.Firmware
         /// </summary>
         public string GetOption(string OptionName)
         {
-            string OptionStringPlus = null;
+            string Setting = null;
             if (mOptions != null)
             {
                 foreach (OptionString op in mOptions)
                 {
                     if ((op != null) && (op.Name.ToLower() == OptionName.ToLower()))
                     {
-                        OptionStringPlus = op.Setting;
+                        Setting = op.Setting;
                         break;
                     }
                 }
             }
             else
             {
-                OptionStringPlus =  null;
+                Setting =  null;
             }
-            return OptionStringPlus;
+            return Setting;
         }
         
         public string[] CompatibleProducts
@@ -266,10 +266,10 @@ namespace Renmeza.Torridon.Bootload.Firmware
             {
                 sToRead = new StreamReader(Path);
                 string line = sToRead.ReadLine();
-                string main = sToRead.ReadLine();
+                string products = sToRead.ReadLine();
                 string options = sToRead.ReadLine();
 
-                info = ParseRenmezaFWHeader(line, main, options);
+                info = ParseRenmezaFWHeader(line, products, options);
             }
             catch
             {
@@ -378,10 +378,9 @@ namespace Renmeza.Torridon.Bootload.Firmware
         public static string ByteFlipCryptString(string Line)
         {
             string Crypted = "";
-            string crypIn = Line;
-            for (int i = 0; i < crypIn.Length; ++i)
+            for (int i = 0; i < Line.Length; ++i)
             {
-                char ascii = crypIn[i];
+                char ascii = Line[i];
                 // Each hex digit is inverted within 4 bits, e.g. '3' becomes 'C'; a non-hex
                 // character throws and aborts the file creation.
                 byte b = (byte)Convert.ToInt32(ascii.ToString(), 16);

@@ -20,28 +20,28 @@ namespace Renmeza.Torridon.BinaryCommands
         /// <summary>
         /// Zero means success, so a zeroed reply byte reads as no error.
         /// </summary>
-        NONE = (byte)0x00,
-        BAD_COMMAND = (byte)0x11,
-        EXTRA_ARG = (byte)0x12,
-        MISSING_ARG = (byte)0x13,
-        HEX_ARG = (byte)0x14,
-        BAD_ARG = (byte)0x15,
-        HARDWARE = (byte)0x20,
-        HW_NOT_PRESENT = (byte)0x21,
-        MEAS_NOT_AVAILABLE = (byte)0x22,
-        WRITE_VERIFY = (byte)0x23,
-        NO_RESPONSE = (byte)0x24,
-        SOFTWARE = (byte)0x30,
-        SW_BOOT_VERSION = (byte)0x31,
-        ACTION = (byte)0x40,
-        ACTION_CHANGE = (byte)0x41
+        NONE = 0x00,
+        BAD_COMMAND = 0x11,
+        EXTRA_ARG = 0x12,
+        MISSING_ARG = 0x13,
+        HEX_ARG = 0x14,
+        BAD_ARG = 0x15,
+        HARDWARE = 0x20,
+        HW_NOT_PRESENT = 0x21,
+        MEAS_NOT_AVAILABLE = 0x22,
+        WRITE_VERIFY = 0x23,
+        NO_RESPONSE = 0x24,
+        SOFTWARE = 0x30,
+        SW_BOOT_VERSION = 0x31,
+        ACTION = 0x40,
+        ACTION_CHANGE = 0x41
     }
 
     public enum CmdDevRequests : byte
     {
-        JTAG_REQ_DATA = (byte)0x00,
-        JTAG_REQ_ALGO = (byte)0x01,
-        DEV_EXIT_MASTER = (byte)0x02
+        JTAG_REQ_DATA = 0x00,
+        JTAG_REQ_ALGO = 0x01,
+        DEV_EXIT_MASTER = 0x02
     }
 
 }

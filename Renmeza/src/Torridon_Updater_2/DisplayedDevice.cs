@@ -9,23 +9,23 @@ namespace Torridon_Updater_2
 		}
 		public override string ToString()
 		{
-			string text = this.mDevice.IdentityInfo.PartNumber;
+			string label = this.mDevice.IdentityInfo.PartNumber;
 			// Falls back to the firmware number only when the part number is null or
 			// "NOT_PRESENT"; an empty string is shown as it is.
-			if (text == null || text == "NOT_PRESENT")
+			if (label == null || label == "NOT_PRESENT")
 			{
-				text = this.mDevice.IdentityInfo.FirmwareNumber;
-				if (text == null || text == "NOT_PRESENT")
+				label = this.mDevice.IdentityInfo.FirmwareNumber;
+				if (label == null || label == "NOT_PRESENT")
 				{
 					// Neither identity is known, so the list shows "BLANK".
-					text = "BLANK";
+					label = "BLANK";
 				}
 				else
 				{
-					text = "FW:" + text;
+					label = "FW:" + label;
 				}
 			}
-			return text;
+			return label;
 		}
 		public void setBLRequested(bool value)
 		{
