@@ -1,8 +1,8 @@
 namespace Renmeza.Torridon.BinaryCommands
 {
     /// <summary>
-    /// The binary command channel of a Torridon device over its WinUSB bulk pipes (not in the
-    /// first commit; the layout is defined here once).
+    /// The binary command channel of a Torridon device over its WinUSB bulk pipes (the layout is
+    /// defined here once).
     /// A packet, both ways: byte 0 the command code, byte 1 zero, bytes 2-3 the length of the body
     /// that follows (little-endian), then the body. Host to device, the body holds the arguments
     /// (ints in the host's little-endian order, as BitConverter writes them). The device answers

@@ -7,7 +7,7 @@ using Renmeza.Torridon.WinUsb;
 namespace Renmeza.Torridon.CommonIONameSpace
 {
     /// <summary>
-    /// The binary command set of a device (not in the first commit), as the JTAG programmer uses
+    /// The binary command set of a device, as the JTAG programmer uses
     /// it. A WinUsbDevice provides it as its commonIO.
     /// </summary>
     public abstract class CommonIOAbstract

@@ -1,7 +1,7 @@
 namespace Renmeza.Support.Progress
 {
     /// <summary>
-    /// The updater's running progress (not in the first commit): workers add to it, and whoever
+    /// The updater's running progress: workers add to it, and whoever
     /// shows the progress reads Progress.
     /// </summary>
     public static class UpdaterProgress

@@ -6,8 +6,7 @@ using Renmeza.Torridon.CommonIONameSpace;
 namespace Renmeza.Torridon.Terminal
 {
     /// <summary>
-    /// A terminal connection to a module. The protocol, shared by every transport and by the
-    /// device stand-in:
+    /// A terminal connection to a module. The protocol, shared by every transport:
     /// a command is one ASCII line ended by CR LF; the reply is zero or more CR LF lines followed by
     /// the prompt line ReplyEnd. A module reports a failed command with a first line starting
     /// "FAIL". A reply that is not complete within Timeout (ms) gives Success false and Error

@@ -10,7 +10,7 @@ using Renmeza.Torridon.WinUsb;
 namespace Renmeza.Torridon.Terminal
 {
     /// <summary>
-    /// The terminal of a device over USB (not in the first commit): each command line is written
+    /// The terminal of a device over USB: each command line is written
     /// with TERMINAL_WRITE and the terminal output is polled with TERMINAL_READ until the prompt
     /// line ends the reply (protocol: ITerminalComms). The device's binary channel stays
     /// reachable as commonIO.
