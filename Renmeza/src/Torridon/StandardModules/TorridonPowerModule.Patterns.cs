@@ -64,10 +64,10 @@ namespace Renmeza.Torridon.StandardModules
         /// </summary>
         public void getMaxVoltages(out int Max12, out int Max5, out int Max12Limit, out int Max5Limit)
         {
-            Max12 = mPorts[0].mPatternPoints.Select(p => p.Voltage).DefaultIfEmpty(0).Max();
-            Max5 = mPorts[1].mPatternPoints.Select(p => p.Voltage).DefaultIfEmpty(0).Max();
-            Max12Limit = mPorts[0].UserOutputVoltageLimit;
-            Max5Limit = mPorts[1].UserOutputVoltageLimit;
+            Max12 = mPorts[(int)PowerModulePort.OUT_12V].mPatternPoints.Select(p => p.Voltage).DefaultIfEmpty(0).Max();
+            Max5 = mPorts[(int)PowerModulePort.OUT_5V].mPatternPoints.Select(p => p.Voltage).DefaultIfEmpty(0).Max();
+            Max12Limit = mPorts[(int)PowerModulePort.OUT_12V].UserOutputVoltageLimit;
+            Max5Limit = mPorts[(int)PowerModulePort.OUT_5V].UserOutputVoltageLimit;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Renmeza.Torridon.StandardModules
     /// A power module: two output ports, measurements, self test, recording, triggers and
     /// patterns, driven through the terminal commands of its AttachedDevice.
     ///
-    /// Power-module command set (one line per command; the device stand-in follows it).
+    /// Power-module command set (one line per command).
     /// &lt;port&gt; is a port name ("12v", "5v" or "3v3"; port 1 takes either of its names). Levels
     /// and limits are in mV, currents in mA, temperatures in degrees C, thresholds in uA / uW.
     /// A query ends in '?' and answers one line with the value (those marked * answer several
@@ -356,14 +356,14 @@ namespace Renmeza.Torridon.StandardModules
         {
             CommandResponse response = Query("MODE?", ForceRead, out Mode);
             Mode = Mode ?? "UNKNOWN";
-            if (Mode == "5V" || Mode == "3V3") ApplyOutputMode(1, Mode);
+            if (Mode == "5V" || Mode == "3V3") ApplyOutputMode(OutputPort.OUT_5V, Mode);
             return response;
         }
 
         public CommandResponse SetOutputMode(string Mode)
         {
             CommandResponse response = Send("MODE " + Mode);
-            if (response.Status == CommandResponse_Status.OK) ApplyOutputMode(1, Mode);
+            if (response.Status == CommandResponse_Status.OK) ApplyOutputMode(OutputPort.OUT_5V, Mode);
             return response;
         }
 
