@@ -232,7 +232,7 @@ namespace TestMonkey
 						// divided by 1,000,000 (index 2). Example: 1500 shows 1.5 at index 1.
 						if (value < 1000)
 						{
-							numeric5vPowerThresh.Value = (decimal)value;
+							numeric5vPowerThresh.Value = value;
 							comboTrigOut5vPower.SelectedIndex = 0;
 						}
 						else if (value < 1000000)
@@ -393,18 +393,18 @@ namespace TestMonkey
 					numericPreRecord.Visible = false;
 				}
 
-				float tmodval;
+				float recordDepth;
 
 				if (mModule.Model_MemorySizable_Present())
 				{
 					numericMemoryDepth.Enabled = true;
-					mModule.GetRecordDepth(out tmodval);
+					mModule.GetRecordDepth(out recordDepth);
 					// Depths between 0 and 1 are shown as 1, because the int cast would turn them
 					// into 0.
-					if ((0 < tmodval) && (tmodval < 1.0))
+					if ((0 < recordDepth) && (recordDepth < 1.0))
 						numericMemoryDepth.Value = 1;
 					else
-						numericMemoryDepth.Value = (int)tmodval;
+						numericMemoryDepth.Value = (int)recordDepth;
 				}
 				else
 				{
@@ -467,26 +467,26 @@ namespace TestMonkey
 			// A voltage channel costs 2 units. A current channel costs Model_CurrentMeasSize
 			// units. With no channel ticked, the limit is 0 and the box shows a bare "0" with no
 			// unit.
-			int ChannelsOn = 0;
+			int UnitsPerSample = 0;
 			if (this.checkRecord12v.Checked)
 			{
-				ChannelsOn += 2;
+				UnitsPerSample += 2;
 			}
 			if (this.checkRecord5v.Checked)
 			{
-				ChannelsOn += 2;
+				UnitsPerSample += 2;
 			}
 			if (this.checkRecord12i.Checked)
 			{
-				ChannelsOn += mModule.Model_CurrentMeasSize();
+				UnitsPerSample += mModule.Model_CurrentMeasSize();
 			}
 			if (this.checkRecord5i.Checked)
 			{
-				ChannelsOn += mModule.Model_CurrentMeasSize();
+				UnitsPerSample += mModule.Model_CurrentMeasSize();
 			}
-			if (ChannelsOn != 0)
+			if (UnitsPerSample != 0)
 			{
-				RecLimit = RecLimit / ChannelsOn;
+				RecLimit = RecLimit / UnitsPerSample;
 			}
 			else
 			{
@@ -561,11 +561,10 @@ namespace TestMonkey
 
 		private void UpdateAllMeasurements()
 		{
-			int lastv4_2v = 0;
-			int lastAmpsv4_2v = 0;
-			int lastTempv4_2v;
-			int lastPowerv4_2v;
-			int vCount = 0;
+			int voltage = 0;
+			int current = 0;
+			int temperature;
+			int power;
 
 			mIsSyncing = true;
 
@@ -575,71 +574,69 @@ namespace TestMonkey
 				{
 					// A failed read is marked -1. Only non-negative values replace the last shown
 					// ones, so a failed read leaves the previous reading on screen.
-					if (mModule.GetPortVoltageMeasurement(port.PortName, ref lastv4_2v).Status != CommandResponse_Status.OK)
+					if (mModule.GetPortVoltageMeasurement(port.PortName, ref voltage).Status != CommandResponse_Status.OK)
 					{
-						lastv4_2v = -1;
+						voltage = -1;
 					}
-					if (mModule.GetPortCurrentMeasurement(port.PortName, ref lastAmpsv4_2v).Status != CommandResponse_Status.OK)
+					if (mModule.GetPortCurrentMeasurement(port.PortName, ref current).Status != CommandResponse_Status.OK)
 					{
-						lastAmpsv4_2v = -1;
+						current = -1;
 					}
-					if (mModule.GetPortTemperatureMeasurement(port.PortName, out lastTempv4_2v).Status != CommandResponse_Status.OK)
+					if (mModule.GetPortTemperatureMeasurement(port.PortName, out temperature).Status != CommandResponse_Status.OK)
 					{
-						lastTempv4_2v = -1;
+						temperature = -1;
 					}
 					// Example: 5000 and 2000 give 5 * 2 * 1000 = 10000, rounded by the + 0.5 before
 					// the cast. A failed voltage or current read marks the power failed too.
-					lastPowerv4_2v = (lastv4_2v < 0 || lastAmpsv4_2v < 0) ? -1 : (int)((float)((lastv4_2v / (float)1000) * (lastAmpsv4_2v / (float)1000) * 1000) + 0.5); // Cast to get rid of the decimal places...
+					power = (voltage < 0 || current < 0) ? -1 : (int)((float)((voltage / 1000f) * (current / 1000f) * 1000) + 0.5); // Cast to get rid of the decimal places...
 
 					// Matching ignores case. "5v" and "3v3" both feed the second-rail controls. Port
 					// names other than these and "12v" update nothing.
 					if ((port.PortName.ToLower() == "5v") ||
 						(port.PortName.ToLower() == "3v3"))
 					{
-						if (lastv4_2v >= 0)
+						if (voltage >= 0)
 						{
-							mLast5vValue = lastv4_2v;
+							mLast5vValue = voltage;
 						}
-						if (lastAmpsv4_2v >= 0)
+						if (current >= 0)
 						{
-							mLast5iValue = lastAmpsv4_2v;
+							mLast5iValue = current;
 						}
-						if (lastPowerv4_2v >= 0)
+						if (power >= 0)
 						{
-							mLast5pValue = lastPowerv4_2v;
+							mLast5pValue = power;
 						}
 
 						tb5vValue.Text = mLast5vValue.ToString() + " mV";
 						tb5iValue.Text = mLast5iValue.ToString() + " mA";
 						tb5pValue.Text = mLast5pValue.ToString() + " mW";
 
-						mModule.GetPortDcLevel(port.PortName, out lastv4_2v, true);
+						mModule.GetPortDcLevel(port.PortName, out voltage, true);
 						numeric5vDcLevel.Value = port.DcVoltage;
 					}
 					else if (port.PortName.ToLower() == "12v")
 					{
-						if (lastv4_2v >= 0)
+						if (voltage >= 0)
 						{
-							mLast12vValue = lastv4_2v;
+							mLast12vValue = voltage;
 						}
-						if (lastAmpsv4_2v >= 0)
+						if (current >= 0)
 						{
-							mLast12iValue = lastAmpsv4_2v;
+							mLast12iValue = current;
 						}
-						if (lastPowerv4_2v >= 0)
+						if (power >= 0)
 						{
-							mLast12pValue = lastPowerv4_2v;
+							mLast12pValue = power;
 						}
 
 						tb12vValue.Text = mLast12vValue.ToString() + " mV";
 						tb12iValue.Text = mLast12iValue.ToString() + " mA";
 						tb12pValue.Text = mLast12pValue.ToString() + " mW";
 
-						mModule.GetPortDcLevel(port.PortName, out lastv4_2v, true);
+						mModule.GetPortDcLevel(port.PortName, out voltage, true);
 						numeric12vDcLevel.Value = port.DcVoltage;
 					}
-
-					vCount++;
 				}
 
 				if ((mOutputEditor != null) && (mOutputEditor.IsDisposed == false))
@@ -710,10 +707,10 @@ namespace TestMonkey
 				// Without voltage limit support, the range is widened to 0..Int32.MaxValue so the
 				// port maximum assigned below always fits.
 				numeric5vOutputVoltageLimit.Minimum = 0;
-				numeric5vOutputVoltageLimit.Maximum = (int)Int32.MaxValue;
+				numeric5vOutputVoltageLimit.Maximum = Int32.MaxValue;
 
 				numeric12vOutputVoltageLimit.Minimum = 0;
-				numeric12vOutputVoltageLimit.Maximum = (int)Int32.MaxValue;
+				numeric12vOutputVoltageLimit.Maximum = Int32.MaxValue;
 
 				numeric5vOutputVoltageLimit.Value = mModule.Model_GetPort(1).VoltageLimits.GetClosestValue(Int32.MaxValue);
 				numeric12vOutputVoltageLimit.Value = mModule.Model_GetPort(0).VoltageLimits.GetClosestValue(Int32.MaxValue);

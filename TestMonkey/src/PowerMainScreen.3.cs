@@ -562,7 +562,7 @@ namespace TestMonkey {
         private void labFaults_Click(object sender, EventArgs e) {
             if (mModuleFaults.Count > 0) {
                 string message = "* " + string.Join("\n* ", mModuleFaults);
-                MessageBox.Show(this, message, "Self Test Failures", MessageBoxButtons.OK, MessageBoxIcon.Warning); ;
+                MessageBox.Show(this, message, "Self Test Failures", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
 
@@ -585,7 +585,7 @@ namespace TestMonkey {
         private void panelTemperatureStatus_Click(object sender, EventArgs e) {
             if (mTemperatureWarnings.Count > 0) {
                 string message = "* " + string.Join("\n* ", mTemperatureWarnings);
-                MessageBox.Show(this, message, "Self Test Failures", MessageBoxButtons.OK, MessageBoxIcon.Warning);;
+                MessageBox.Show(this, message, "Self Test Failures", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
 
@@ -605,7 +605,7 @@ namespace TestMonkey {
             Close();
         }
 
-        private void mDevice_ScriptLineSent(string Text, CommsLogLine_Type Type) {
+        private void mModule_ScriptLineSent(string Text, CommsLogLine_Type Type) {
             try {
                 //Log all raw script to the event viewer
                 if (!mIsSyncing || mSkipLogging) {

@@ -69,7 +69,7 @@ namespace TestMonkey
 
                     mModule.getMaxVoltages(out max12, out max5, out max12Limit, out max5Limit);
 
-                    string warningMessage1 = "";
+                    string warningMessage = "";
 
                     // The pattern maximums are added to the current DC levels before comparing
                     // with the limits. For example, max12 2000 with a 12V level of 11000 gives
@@ -78,11 +78,11 @@ namespace TestMonkey
                     if ((max12 + numeric12vDcLevel.Value) > max12Limit || (max5 + numeric5vDcLevel.Value) > max5Limit)
                     {
                         if ((max12 + numeric12vDcLevel.Value) > max12Limit)
-                            warningMessage1 = warningMessage1 + "\nPattern 12V maximum output voltage: " + (max12);
+                            warningMessage = warningMessage + "\nPattern 12V maximum output voltage: " + (max12);
 
 
                         if ((max5 + numeric5vDcLevel.Value) > max5Limit)
-                            warningMessage1 = warningMessage1 + "\nPattern 5V/3V3 maximum output voltage: " + (max5);
+                            warningMessage = warningMessage + "\nPattern 5V/3V3 maximum output voltage: " + (max5);
 
 
                         if (MessageBox.Show("Warning, some of the points in the pattern exceed the defined maximum output voltage values\nContinue with the Pattern run anyway?", "Power Limit Exceeded", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
@@ -632,7 +632,7 @@ namespace TestMonkey
                     LogCmdResponse(mModule.SetTriggerOutThreshold(
                             mModule.Model_GetPort((int)PowerModulePort.OUT_12V).PortName,
                             ThresholdChannelType.POWER,
-                            (int)-1,
+                            -1,
                             UnitValueMultiplier.BASE));
                 }
                 else
@@ -657,7 +657,7 @@ namespace TestMonkey
                     LogCmdResponse(mModule.SetTriggerOutThreshold(
                             mModule.Model_GetPort((int)PowerModulePort.OUT_12V).PortName,
                             ThresholdChannelType.CURRENT,
-                            (int)-1,
+                            -1,
                             UnitValueMultiplier.BASE));
                 }
                 else
@@ -684,7 +684,7 @@ namespace TestMonkey
                     LogCmdResponse(mModule.SetTriggerOutThreshold(
                             mModule.Model_GetPort((int)PowerModulePort.OUT_5V).PortName,
                             ThresholdChannelType.POWER,
-                            (int)-1,
+                            -1,
                             UnitValueMultiplier.BASE));
                 }
                 else
@@ -709,7 +709,7 @@ namespace TestMonkey
                     LogCmdResponse(mModule.SetTriggerOutThreshold(
                             mModule.Model_GetPort((int)PowerModulePort.OUT_5V).PortName,
                             ThresholdChannelType.CURRENT,
-                            (int)-1,
+                            -1,
                             UnitValueMultiplier.BASE));
                 }
                 else
@@ -818,7 +818,7 @@ namespace TestMonkey
             {
                 // The fractional part is dropped by the int cast before the value is converted to
                 // float.
-                LogCmdResponse(mModule.SetRecordLimit((float)(int)numericMemoryDepth.Value));
+                LogCmdResponse(mModule.SetRecordLimit((int)numericMemoryDepth.Value));
             }
             // This runs even while syncing, so the estimate follows values loaded from the device.
             UpdateRecordTime(); //Update the total estimated time

@@ -255,12 +255,12 @@ namespace TestMonkey
     {
         // Runs once per tick: reads outputs, fills the text boxes and chart, then refreshes
         // trigger, buffer and pattern state. Values are in mV, mA and mW unless converted.
-        Boolean bottomPower = false;
-        Boolean topPower = false;
+        Boolean botPowerMeasured = false;
+        Boolean topPowerMeasured = false;
         Boolean poweredUp = false;
         int topVolt = 0, botVolt = 0;
         float topAmps = 0, botAmps = 0;
-        float topPower2 = 0, botPower2 = 0;
+        float topPower = 0, botPower = 0;
         int posGraphLimit = mModule.Model_GetGraphDisplayMin();
         // These start true and are cleared if any row in the chart window exceeds posGraphLimit.
         Boolean updateGraphMaxCurr = true;
@@ -331,10 +331,10 @@ namespace TestMonkey
                         }
                         if (measurement.MeasType == TorridonPowerModule.OutputMeasureType.Power)
                         { tb5pValue.Text = measurement.Value.ToString() + " mW";
-                            topPower = true;
+                            topPowerMeasured = true;
                             // A reported power is truncated to whole mW, while a derived power
                             // keeps its fraction.
-                            topPower2 = (int)measurement.Value;
+                            topPower = (int)measurement.Value;
                         }
                     }
                     else if (measurement.PortName == "12v")
@@ -351,31 +351,31 @@ namespace TestMonkey
                         }
                         if (measurement.MeasType == TorridonPowerModule.OutputMeasureType.Power)
                         { tb12pValue.Text = measurement.Value.ToString() + " mW";
-                            bottomPower = true;
-                            botPower2 = (int)measurement.Value;
+                            botPowerMeasured = true;
+                            botPower = (int)measurement.Value;
                         }
                     }
                 }
 
-                if (!(topPower))
+                if (!(topPowerMeasured))
                 {
                     // Derived when the module reports no power for this port: mA times mV over
                     // 1000 gives mW, e.g. 250 mA at 5000 mV is 1250 mW.
-                    topPower2 = (float)(Convert.ToDouble(topAmps) * Convert.ToDouble(topVolt) / 1000);
-                    tb5pValue.Text = topPower2.ToString("0.00#") + " mW";
+                    topPower = (float)(Convert.ToDouble(topAmps) * Convert.ToDouble(topVolt) / 1000);
+                    tb5pValue.Text = topPower.ToString("0.00#") + " mW";
                 }
                 
-                if (!(bottomPower))
+                if (!(botPowerMeasured))
                 {
-                    botPower2 = (float)(Convert.ToDouble(botAmps) * Convert.ToDouble(botVolt) / 1000);
-                    tb12pValue.Text = botPower2.ToString("0.00#") + " mW";
+                    botPower = (float)(Convert.ToDouble(botAmps) * Convert.ToDouble(botVolt) / 1000);
+                    tb12pValue.Text = botPower.ToString("0.00#") + " mW";
                 }
 
-                tbTotalPower.Text = (topPower2 + botPower2).ToString("0.00#") + " mW";
+                tbTotalPower.Text = (topPower + botPower).ToString("0.00#") + " mW";
 
                 // Voltages go on the chart in volts (5000 mV becomes 5.0); currents and powers
                 // stay in mA and mW. The last column is the total of both ports.
-                mPushChartData.Rows.Add(((float)topVolt / 1000), ((float)botVolt / 1000), topAmps, botAmps, topPower2, botPower2, topPower2 + botPower2);
+                mPushChartData.Rows.Add(((float)topVolt / 1000), ((float)botVolt / 1000), topAmps, botAmps, topPower, botPower, topPower + botPower);
                 // Each tick adds one row and drops the oldest, so the chart table keeps its row
                 // count and scrolls as a fixed-length window.
                 mPushChartData.Rows.RemoveAt(0);
@@ -720,7 +720,7 @@ namespace TestMonkey
                     ShowSyncDialog();
 
                 //subscribe to script events
-                mModule.ScriptLineSent += new TorridonPowerModule.ScriptLineSent_Handler(mDevice_ScriptLineSent);
+                mModule.ScriptLineSent += new TorridonPowerModule.ScriptLineSent_Handler(mModule_ScriptLineSent);
 
                 //Connection established - update measurements controls
                 mModule.Model_GetPortData();

@@ -76,8 +76,8 @@ namespace Renmeza.Torridon.ModuleSelector
             StartPosition = FormStartPosition.CenterParent;
             mText = new TextBox { Name = "tbSettings", Multiline = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Vertical, Font = new Font(FontFamily.GenericMonospace, 9) };
             string[] names = { "LanTimeout", "UsbTimeout", "SerialTimeout", "ConnectionOrder", "UdpEnabled", "UdpBroadcastEnabled" };
-            string[] defaults = { LanTimeout.ToString(), UsbTimeout.ToString(), SerialTimeout.ToString(), string.Join(",", ConnectionOrder), UdpEnabled ? "true" : "false", UdpBroadcastEnabled ? "true" : "false" };
-            mText.Lines = names.Select((name, i) => name + "=" + defaults[i])
+            string[] values = { LanTimeout.ToString(), UsbTimeout.ToString(), SerialTimeout.ToString(), string.Join(",", ConnectionOrder), UdpEnabled ? "true" : "false", UdpBroadcastEnabled ? "true" : "false" };
+            mText.Lines = names.Select((name, i) => name + "=" + values[i])
                 .Concat(mSettings.Where(setting => setting.Key.StartsWith(AliasPrefix)).Select(setting => setting.Key + "=" + setting.Value)).ToArray();
             Button save = new Button { Name = "bSave", Text = "Save", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
             save.Click += delegate { Save(mText.Lines); };
