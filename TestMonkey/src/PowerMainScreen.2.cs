@@ -21,9 +21,9 @@ namespace TestMonkey
 				mIsSyncing = true;
 				mModule.Model_GetPortData();
 				int dcLevel;
-				mModule.GetPortDcLevel(mModule.Model_GetPort(1).PortName, out dcLevel);
+				mModule.GetPortDcLevel(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, out dcLevel);
 				numeric5vDcLevel.Value = dcLevel;
-				mModule.GetPortDcLevel(mModule.Model_GetPort(0).PortName, out dcLevel);
+				mModule.GetPortDcLevel(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, out dcLevel);
 				numeric12vDcLevel.Value = dcLevel;
 
 				bool on;
@@ -122,13 +122,13 @@ namespace TestMonkey
 				mModule.GetTriggerOutMode(ref mode);
 				comboTriggerOutAction.SelectedItem = mode;
 
-				mModule.GetRecordChannelEnableState(mModule.Model_GetPort(1).PortName, TorridonPowerModule.RecordChannelType.VOLTAGE, ref on);
+				mModule.GetRecordChannelEnableState(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, TorridonPowerModule.RecordChannelType.VOLTAGE, ref on);
 				checkRecord5v.Checked = on;
-				mModule.GetRecordChannelEnableState(mModule.Model_GetPort(1).PortName, TorridonPowerModule.RecordChannelType.CURRENT, ref on);
+				mModule.GetRecordChannelEnableState(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, TorridonPowerModule.RecordChannelType.CURRENT, ref on);
 				checkRecord5i.Checked = on;
-				mModule.GetRecordChannelEnableState(mModule.Model_GetPort(0).PortName, TorridonPowerModule.RecordChannelType.VOLTAGE, ref on);
+				mModule.GetRecordChannelEnableState(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, TorridonPowerModule.RecordChannelType.VOLTAGE, ref on);
 				checkRecord12v.Checked = on;
-				mModule.GetRecordChannelEnableState(mModule.Model_GetPort(0).PortName, TorridonPowerModule.RecordChannelType.CURRENT, ref on);
+				mModule.GetRecordChannelEnableState(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, TorridonPowerModule.RecordChannelType.CURRENT, ref on);
 				checkRecord12i.Checked = on;
 
 				if (mModule.Model_TriggeringPresent())
@@ -148,13 +148,13 @@ namespace TestMonkey
 				if (mModule.Model_TriggeringPresent() || mModule.Model_ThresholdRecordTrigger_Present())
 				{
 					long value;
-					mModule.GetTriggerOutThreshold(mModule.Model_GetPort(1).PortName, TorridonPowerModule.ThresholdChannelType.CURRENT, out value);
+					mModule.GetTriggerOutThreshold(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, TorridonPowerModule.ThresholdChannelType.CURRENT, out value);
 					// A threshold of -1 means the trigger is disabled. The box then shows the top
 					// of the current range, and the unit combo is set to its last item and locked.
 					if (value == -1)
 					{
 						cb5vCurrThreshDisable.Checked = true;
-						numeric5vCurrentThresh.Value = mModule.Model_GetPort(1).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue);
+						numeric5vCurrentThresh.Value = mModule.Model_GetPort(PowerModulePort.OUT_5V).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue);
 						numeric5vCurrentThresh.Enabled = false;
 						comboTrigOut5vCurrent.Enabled = false;
 						comboTrigOut5vCurrent.SelectedIndex = comboTrigOut5vCurrent.Items.Count - 1;
@@ -180,11 +180,11 @@ namespace TestMonkey
 						comboTrigOut5vCurrent.Enabled = true;
 					}
 
-					mModule.GetTriggerOutThreshold(mModule.Model_GetPort(0).PortName, TorridonPowerModule.ThresholdChannelType.CURRENT, out value);
+					mModule.GetTriggerOutThreshold(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, TorridonPowerModule.ThresholdChannelType.CURRENT, out value);
 					if (value == -1)
 					{
 						cb12vCurrThreshDisable.Checked = true;
-						numeric12vCurrentThresh.Value = mModule.Model_GetPort(0).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue);
+						numeric12vCurrentThresh.Value = mModule.Model_GetPort(PowerModulePort.OUT_12V).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue);
 						numeric12vCurrentThresh.Enabled = false;
 						comboTrigOut12vCurrent.Enabled = false;
 						comboTrigOut12vCurrent.SelectedIndex = comboTrigOut12vCurrent.Items.Count - 1;
@@ -207,7 +207,7 @@ namespace TestMonkey
 						comboTrigOut12vCurrent.Enabled = true;
 					}
 
-					mModule.GetTriggerOutThreshold(mModule.Model_GetPort(1).PortName, TorridonPowerModule.ThresholdChannelType.POWER, out value);
+					mModule.GetTriggerOutThreshold(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, TorridonPowerModule.ThresholdChannelType.POWER, out value);
 					if (value == -1)
 					{
 						cb5vPowerThreshDisable.Checked = true;
@@ -215,9 +215,9 @@ namespace TestMonkey
 						// largest voltage limit / 1000. Example: 4000 * (12000 / 1000) = 48000.
 						numeric5vPowerThresh.Value =
 							(decimal)
-							mModule.Model_GetPort(1).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue)
+							mModule.Model_GetPort(PowerModulePort.OUT_5V).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue)
 							*
-							((decimal)mModule.Model_GetPort(1).VoltageLimits.GetClosestValue(Int64.MaxValue) / 1000)
+							((decimal)mModule.Model_GetPort(PowerModulePort.OUT_5V).VoltageLimits.GetClosestValue(Int64.MaxValue) / 1000)
 							;
 						numeric5vPowerThresh.Enabled = false;
 						comboTrigOut5vPower.Enabled = false;
@@ -249,15 +249,15 @@ namespace TestMonkey
 						comboTrigOut5vPower.Enabled = true;
 					}
 
-					mModule.GetTriggerOutThreshold(mModule.Model_GetPort(0).PortName, TorridonPowerModule.ThresholdChannelType.POWER, out value);
+					mModule.GetTriggerOutThreshold(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, TorridonPowerModule.ThresholdChannelType.POWER, out value);
 					if (value == -1)
 					{
 						cb12vPowerThreshDisable.Checked = true;
 						numeric12vPowerThresh.Value =
 							(decimal)
-							mModule.Model_GetPort(0).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue)
+							mModule.Model_GetPort(PowerModulePort.OUT_12V).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue)
 							*
-							((decimal)mModule.Model_GetPort(0).VoltageLimits.GetClosestValue(Int64.MaxValue) / 1000)
+							((decimal)mModule.Model_GetPort(PowerModulePort.OUT_12V).VoltageLimits.GetClosestValue(Int64.MaxValue) / 1000)
 							;
 						numeric12vPowerThresh.Enabled = false;
 						comboTrigOut12vPower.Enabled = false;
@@ -307,7 +307,7 @@ namespace TestMonkey
 
 				if (mModule.Model_OutputVoltageLimit_Present())
 				{
-					mModule.GetPortVoltageLimit(mModule.Model_GetPort(1).PortName, ref dcLevel);
+					mModule.GetPortVoltageLimit(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, ref dcLevel);
 					// NumericUpDown.Value throws when set above Maximum, so the device value is
 					// capped first.
 					if (dcLevel > numeric5vOutputVoltageLimit.Maximum)
@@ -316,7 +316,7 @@ namespace TestMonkey
 					}
 
 					numeric5vOutputVoltageLimit.Value = dcLevel;
-					mModule.GetPortVoltageLimit(mModule.Model_GetPort(0).PortName, ref dcLevel);
+					mModule.GetPortVoltageLimit(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, ref dcLevel);
 					if (dcLevel > numeric12vOutputVoltageLimit.Maximum)
 					{
 						dcLevel = (int)Math.Floor(numeric12vOutputVoltageLimit.Maximum);
@@ -330,9 +330,9 @@ namespace TestMonkey
 				if (mModule.Model_OutputPullDown_Present())
 				{
 					groupOutputConfig.Enabled = true;
-					mModule.GetOutputPulldownEnable(mModule.Model_GetPort(0).PortName, ref on);
+					mModule.GetOutputPulldownEnable(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, ref on);
 					checkOutputPulldown12v.Checked = on;
-					mModule.GetOutputPulldownEnable(mModule.Model_GetPort(1).PortName, ref on);
+					mModule.GetOutputPulldownEnable(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, ref on);
 					checkOutputPulldown5v.Checked = on;
 				}
 				else
@@ -345,9 +345,9 @@ namespace TestMonkey
 				if (mModule.Model_OutputCapacitance_Present())
 				{
 					groupOutputConfig.Enabled = true;
-					mModule.GetOutputCapacitanceEnable(mModule.Model_GetPort(0).PortName, ref on);
+					mModule.GetOutputCapacitanceEnable(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, ref on);
 					checkOutputCaps12v.Checked = on;
-					mModule.GetOutputCapacitanceEnable(mModule.Model_GetPort(1).PortName, ref on);
+					mModule.GetOutputCapacitanceEnable(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, ref on);
 					checkOutputCaps5v.Checked = on;
 				}
 				else
@@ -658,46 +658,46 @@ namespace TestMonkey
 			{
 				// Setting Minimum and Maximum before any Value keeps later assignments inside the
 				// range that NumericUpDown enforces.
-				numeric5vCurrentThresh.Minimum = mModule.Model_GetPort(1).CurrentMeasureLimits.GetClosestValue(Int32.MinValue);
-				numeric5vCurrentThresh.Maximum = mModule.Model_GetPort(1).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue);
+				numeric5vCurrentThresh.Minimum = mModule.Model_GetPort(PowerModulePort.OUT_5V).CurrentMeasureLimits.GetClosestValue(Int32.MinValue);
+				numeric5vCurrentThresh.Maximum = mModule.Model_GetPort(PowerModulePort.OUT_5V).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue);
 
-				numeric12vCurrentThresh.Minimum = mModule.Model_GetPort(0).CurrentMeasureLimits.GetClosestValue(Int32.MinValue);
-				numeric12vCurrentThresh.Maximum = mModule.Model_GetPort(0).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue);
+				numeric12vCurrentThresh.Minimum = mModule.Model_GetPort(PowerModulePort.OUT_12V).CurrentMeasureLimits.GetClosestValue(Int32.MinValue);
+				numeric12vCurrentThresh.Maximum = mModule.Model_GetPort(PowerModulePort.OUT_12V).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue);
 
 				// Power bounds are a current limit times the largest voltage limit / 1000, the
 				// same formula used for the disabled display.
 				numeric5vPowerThresh.Minimum =
 					(decimal)
-					mModule.Model_GetPort(1).CurrentMeasureLimits.GetClosestValue(Int32.MinValue)
+					mModule.Model_GetPort(PowerModulePort.OUT_5V).CurrentMeasureLimits.GetClosestValue(Int32.MinValue)
 					*
-					((decimal)mModule.Model_GetPort(1).VoltageLimits.GetClosestValue(Int32.MaxValue) / 1000);
+					((decimal)mModule.Model_GetPort(PowerModulePort.OUT_5V).VoltageLimits.GetClosestValue(Int32.MaxValue) / 1000);
 
 				numeric5vPowerThresh.Maximum =
 					(decimal)
-					mModule.Model_GetPort(1).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue)
+					mModule.Model_GetPort(PowerModulePort.OUT_5V).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue)
 					*
-					((decimal)mModule.Model_GetPort(1).VoltageLimits.GetClosestValue(Int32.MaxValue) / 1000);
+					((decimal)mModule.Model_GetPort(PowerModulePort.OUT_5V).VoltageLimits.GetClosestValue(Int32.MaxValue) / 1000);
 
 				numeric12vPowerThresh.Minimum =
 					(decimal)
-					mModule.Model_GetPort(0).CurrentMeasureLimits.GetClosestValue(Int32.MinValue)
+					mModule.Model_GetPort(PowerModulePort.OUT_12V).CurrentMeasureLimits.GetClosestValue(Int32.MinValue)
 					*
-					((decimal)mModule.Model_GetPort(0).VoltageLimits.GetClosestValue(Int32.MaxValue) / 1000);
+					((decimal)mModule.Model_GetPort(PowerModulePort.OUT_12V).VoltageLimits.GetClosestValue(Int32.MaxValue) / 1000);
 
 				numeric12vPowerThresh.Maximum =
 					(decimal)
-					mModule.Model_GetPort(0).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue)
+					mModule.Model_GetPort(PowerModulePort.OUT_12V).CurrentMeasureLimits.GetClosestValue(Int32.MaxValue)
 					*
-					((decimal)mModule.Model_GetPort(0).VoltageLimits.GetClosestValue(Int32.MaxValue) / 1000);
+					((decimal)mModule.Model_GetPort(PowerModulePort.OUT_12V).VoltageLimits.GetClosestValue(Int32.MaxValue) / 1000);
 			}
 
 			if (mModule.Model_OutputVoltageLimit_Present())
 			{
-				numeric5vOutputVoltageLimit.Minimum = mModule.Model_GetPort(1).VoltageLimits.GetClosestValue(Int32.MinValue);
-				numeric5vOutputVoltageLimit.Maximum = mModule.Model_GetPort(1).VoltageLimits.GetClosestValue(Int32.MaxValue);
+				numeric5vOutputVoltageLimit.Minimum = mModule.Model_GetPort(PowerModulePort.OUT_5V).VoltageLimits.GetClosestValue(Int32.MinValue);
+				numeric5vOutputVoltageLimit.Maximum = mModule.Model_GetPort(PowerModulePort.OUT_5V).VoltageLimits.GetClosestValue(Int32.MaxValue);
 
-				numeric12vOutputVoltageLimit.Minimum = mModule.Model_GetPort(0).VoltageLimits.GetClosestValue(Int32.MinValue);
-				numeric12vOutputVoltageLimit.Maximum = mModule.Model_GetPort(0).VoltageLimits.GetClosestValue(Int32.MaxValue);
+				numeric12vOutputVoltageLimit.Minimum = mModule.Model_GetPort(PowerModulePort.OUT_12V).VoltageLimits.GetClosestValue(Int32.MinValue);
+				numeric12vOutputVoltageLimit.Maximum = mModule.Model_GetPort(PowerModulePort.OUT_12V).VoltageLimits.GetClosestValue(Int32.MaxValue);
 
 				numeric5vOutputVoltageLimit.Value = numeric5vOutputVoltageLimit.Maximum;
 				numeric12vOutputVoltageLimit.Value = numeric12vOutputVoltageLimit.Maximum;
@@ -712,8 +712,8 @@ namespace TestMonkey
 				numeric12vOutputVoltageLimit.Minimum = 0;
 				numeric12vOutputVoltageLimit.Maximum = Int32.MaxValue;
 
-				numeric5vOutputVoltageLimit.Value = mModule.Model_GetPort(1).VoltageLimits.GetClosestValue(Int32.MaxValue);
-				numeric12vOutputVoltageLimit.Value = mModule.Model_GetPort(0).VoltageLimits.GetClosestValue(Int32.MaxValue);
+				numeric5vOutputVoltageLimit.Value = mModule.Model_GetPort(PowerModulePort.OUT_5V).VoltageLimits.GetClosestValue(Int32.MaxValue);
+				numeric12vOutputVoltageLimit.Value = mModule.Model_GetPort(PowerModulePort.OUT_12V).VoltageLimits.GetClosestValue(Int32.MaxValue);
 			}
 
 
@@ -734,35 +734,35 @@ namespace TestMonkey
 
 			// Port 0 drives the controls named 12v and port 1 those named 5v; the labels show the
 			// real port names.
-			labPort1ManualControl.Text = mModule.Model_GetPort(0).PortName + @" Output (mV)";
-			labPort2ManualControl.Text = mModule.Model_GetPort(1).PortName + @" Output (mV)";
+			labPort1ManualControl.Text = mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + @" Output (mV)";
+			labPort2ManualControl.Text = mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + @" Output (mV)";
 
-			lab12v.Text = mModule.Model_GetPort(0).PortName + @" Channel";
-			lab5v.Text = mModule.Model_GetPort(1).PortName + @" Channel";
+			lab12v.Text = mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + @" Channel";
+			lab5v.Text = mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + @" Channel";
 
-			lab12i.Text = mModule.Model_GetPort(0).PortName + @" Channel";
-			lab5i.Text = mModule.Model_GetPort(1).PortName + @" Channel";
+			lab12i.Text = mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + @" Channel";
+			lab5i.Text = mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + @" Channel";
 
-			lab12p.Text = mModule.Model_GetPort(0).PortName + @" Channel";
-			lab5p.Text = mModule.Model_GetPort(1).PortName + @" Channel";
+			lab12p.Text = mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + @" Channel";
+			lab5p.Text = mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + @" Channel";
 
-			checkRecord12v.Text = "Record " + mModule.Model_GetPort(0).PortName + @" Voltage";
-			checkRecord12i.Text = "Record " + mModule.Model_GetPort(0).PortName + @" Current";
+			checkRecord12v.Text = "Record " + mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + @" Voltage";
+			checkRecord12i.Text = "Record " + mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + @" Current";
 
-			checkRecord5v.Text = "Record " + mModule.Model_GetPort(1).PortName + @" Voltage";
-			checkRecord5i.Text = "Record " + mModule.Model_GetPort(1).PortName + @" Current";
+			checkRecord5v.Text = "Record " + mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + @" Voltage";
+			checkRecord5i.Text = "Record " + mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + @" Current";
 
-			labTrigOutThresh_1.Text = mModule.Model_GetPort(0).PortName + @" Channel Thresholds";
-			labTrigOutThresh_2.Text = mModule.Model_GetPort(1).PortName + @" Channel Thresholds";
+			labTrigOutThresh_1.Text = mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + @" Channel Thresholds";
+			labTrigOutThresh_2.Text = mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + @" Channel Thresholds";
 
-			labOutputLimit12v.Text = mModule.Model_GetPort(0).PortName + @" Voltage";
-			labOutputLimit5v.Text = mModule.Model_GetPort(1).PortName + @" Voltage";
+			labOutputLimit12v.Text = mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + @" Voltage";
+			labOutputLimit5v.Text = mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + @" Voltage";
 
-			checkOutputPulldown12v.Text = mModule.Model_GetPort(0).PortName + " Output Pull-Down Enable";
-			checkOutputPulldown5v.Text = mModule.Model_GetPort(1).PortName + " Output Pull-Down Enable";
+			checkOutputPulldown12v.Text = mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + " Output Pull-Down Enable";
+			checkOutputPulldown5v.Text = mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + " Output Pull-Down Enable";
 
-			checkOutputCaps12v.Text = mModule.Model_GetPort(0).PortName + " Output Capacitance Enable";
-			checkOutputCaps5v.Text = mModule.Model_GetPort(1).PortName + " Output Capacitance Enable";
+			checkOutputCaps12v.Text = mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName + " Output Capacitance Enable";
+			checkOutputCaps5v.Text = mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName + " Output Capacitance Enable";
 
 			labOutModeValue.Text = EnumHandler.GetDescriptionFromEnum(mModule.DetailedOutputMode);
 

@@ -772,9 +772,9 @@ namespace TestMonkey {
 
         private void bEditPatterns_Click(object sender, EventArgs e) {
             // One editor is kept and reused; a new one is built only after the previous one has
-            // been disposed. Port 1's pattern is passed before port 0's.
+            // been disposed. The 5V port's pattern is passed before the 12V port's.
             if ((mOutputEditor == null) || (mOutputEditor.IsDisposed)) {
-                mOutputEditor = new PowerPatternEditor(this, mModule.Model_GetPort(1).OutputPattern, mModule.Model_GetPort(0).OutputPattern);
+                mOutputEditor = new PowerPatternEditor(this, mModule.Model_GetPort(PowerModulePort.OUT_5V).OutputPattern, mModule.Model_GetPort(PowerModulePort.OUT_12V).OutputPattern);
             }
             mOutputEditor.Show();
             mOutputEditor.BringToFront();

@@ -43,11 +43,11 @@ namespace TestMonkey
                     // triggers the prompt.
                     int initialZeroOut12vValue = 0;
                     int initialZeroOut5vValue = 0;
-                    if (mModule.Model_GetPort(0).mPatternPoints[0].Time == 0)
-                        initialZeroOut12vValue = mModule.Model_GetPort(0).mPatternPoints[0].Voltage;
+                    if (mModule.Model_GetPort((int)PowerModulePort.OUT_12V).mPatternPoints[0].Time == 0)
+                        initialZeroOut12vValue = mModule.Model_GetPort((int)PowerModulePort.OUT_12V).mPatternPoints[0].Voltage;
 
-                    if (mModule.Model_GetPort(1).mPatternPoints[0].Time == 0)
-                        initialZeroOut5vValue = mModule.Model_GetPort(1).mPatternPoints[0].Voltage;
+                    if (mModule.Model_GetPort((int)PowerModulePort.OUT_5V).mPatternPoints[0].Time == 0)
+                        initialZeroOut5vValue = mModule.Model_GetPort((int)PowerModulePort.OUT_5V).mPatternPoints[0].Voltage;
 
                     if (numeric12vDcLevel.Value != initialZeroOut12vValue || numeric5vDcLevel.Value != initialZeroOut5vValue)
                     {
@@ -57,8 +57,8 @@ namespace TestMonkey
                             // the new level or revert it if it is over the user limit.
                             // NumericUpDown throws if the voltage lies outside its
                             // Minimum/Maximum.
-                            this.numeric12vDcLevel.Value = mModule.Model_GetPort(0).mPatternPoints[0].Voltage;
-                            this.numeric5vDcLevel.Value = mModule.Model_GetPort(1).mPatternPoints[0].Voltage;
+                            this.numeric12vDcLevel.Value = mModule.Model_GetPort((int)PowerModulePort.OUT_12V).mPatternPoints[0].Voltage;
+                            this.numeric5vDcLevel.Value = mModule.Model_GetPort((int)PowerModulePort.OUT_5V).mPatternPoints[0].Voltage;
                         }
                     }
 

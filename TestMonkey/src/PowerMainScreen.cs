@@ -532,7 +532,7 @@ namespace TestMonkey
             mModuleFaults.Clear();
 
             //check current temperature levels, add warnings or flag a trip if found
-            if (mModule.GetPortTemperatureMeasurement(mModule.Model_GetPort(0).PortName, out FetTemp1).Status == CommandResponse_Status.OK)
+            if (mModule.GetPortTemperatureMeasurement(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, out FetTemp1).Status == CommandResponse_Status.OK)
             {
                 //fet temperature item 1
                 if(FetTemp1 >= mModule.FetWarningTemp && FetTemp1 < mModule.FetCutoffTemp)
@@ -548,16 +548,16 @@ namespace TestMonkey
                 }
             }
 
-            if (mModule.GetPortTemperatureMeasurement(mModule.Model_GetPort(1).PortName, out FetTemp2).Status == CommandResponse_Status.OK)
+            if (mModule.GetPortTemperatureMeasurement(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, out FetTemp2).Status == CommandResponse_Status.OK)
             {
                 //fet temperature item 2
                 if (FetTemp2 >= mModule.FetWarningTemp && FetTemp2 < mModule.FetCutoffTemp)
-                { mTemperatureWarnings.Add(mModule.Model_GetPort(1).PortName.ToUpper() + " FET Temperature is elevated"); }
+                { mTemperatureWarnings.Add(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName.ToUpper() + " FET Temperature is elevated"); }
 
                 else if (FetTemp2 >= mModule.FetCutoffTemp)
                 {
                     doTripState = true;
-                    mTemperatureWarnings.Add(mModule.Model_GetPort(1).PortName.ToUpper() + " FET Temperature near cut-off level");
+                    mTemperatureWarnings.Add(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName.ToUpper() + " FET Temperature near cut-off level");
                 }
             }
 
@@ -787,15 +787,15 @@ namespace TestMonkey
             List<PowerModulePort.PowerModulePatternPoint> patPoints;
             // Port 1 is read before port 0. Only the logged responses are used here; the returned
             // points are discarded.
-            LogCmdResponse(mModule.GetPatternPoints(mModule.Model_GetPort(1).PortName, out patPoints, true));
-            LogCmdResponse(mModule.GetPatternPoints(mModule.Model_GetPort(0).PortName, out patPoints, true));
+            LogCmdResponse(mModule.GetPatternPoints(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName, out patPoints, true));
+            LogCmdResponse(mModule.GetPatternPoints(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName, out patPoints, true));
         }
 
         internal void UpdateModulePatterns()
         {
             // Patterns are stored port 1 first, then port 0, and each response is logged.
-            LogCmdResponse(mModule.StorePatternPoints(mModule.Model_GetPort(1).PortName));
-            LogCmdResponse(mModule.StorePatternPoints(mModule.Model_GetPort(0).PortName));
+            LogCmdResponse(mModule.StorePatternPoints(mModule.Model_GetPort(PowerModulePort.OUT_5V).PortName));
+            LogCmdResponse(mModule.StorePatternPoints(mModule.Model_GetPort(PowerModulePort.OUT_12V).PortName));
         }
     }
 }
