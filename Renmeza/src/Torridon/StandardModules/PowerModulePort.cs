@@ -11,7 +11,7 @@ namespace Renmeza.Torridon.StandardModules
     public class PowerModulePort
     {
         // Must equal TorridonPowerModule.PowerModulePort.OUT_12V / OUT_5V (the enum of the same
-        // name): PowerMainScreen.4.cs imports TorridonPowerModule's nested types with
+        // name): PowerMainScreen.SettingChanges.cs imports TorridonPowerModule's nested types with
         // "using static", so its bare PowerModulePort.OUT_* bind to these.
         public const int OUT_12V = 0;
         public const int OUT_5V = 1;
